@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+
+namespace Evritra.ConnectSDK
+{
+    public interface ISelnotraPeerFinder : IDisposable
+    {
+        bool StartSelnotraPeerDiscovery(SelnotraConnectPort PrimaryPort);
+
+        bool StopSelnotraPeerDiscovery();
+
+        bool IsBackgroundUpdatePeerListEnabled
+        {
+            get;
+            set;
+        }
+
+        bool IsDiscoveryHostRequired
+        {
+            get;
+            set;
+        }
+
+        bool AllowSelnotraDeviceWiFiDirect
+        {
+            get;
+            set;
+        }
+
+        bool AllowSelnotraDiscoveryUDP
+        {
+            get;
+            set;
+        }
+
+        bool AllowSelnotraDiscoveryUPNP
+        {
+            get;
+            set;
+        }
+
+        event EventHandler<SelnotraFindPeersEventArgs> SelnotraFindPeersEvent;
+
+        void FindSelnotraPeersAsync();
+
+        Task<IEnumerable<SelnotraPeerInformation>> GetSelnotraPeersListAsync();
+
+        void CancelFindSelnotraPeersAsync();
+
+        Task<Socket> ConnectSelnotraPeerAsync(SelnotraPeerInformation oPeerInfo);
+
+        void CancelConnectSelnotraPeer(SelnotraPeerInformation oPeerInfo);
+
+        event EventHandler<SelnotraPeerConnectionRequestedEventArgs> SelnotraPeerConnectionRequested;
+
+        event EventHandler<SelnotraPeerSocketExceptionEventArgs> SelnotraPeerSocketException;
+
+        void DisconnectSelnotraPeer(SelnotraPeerInformation oPeerInfo);
+
+        void PublishConnectionInfoByNFC();
+
+        event EventHandler<object> NFCExchangeInfoPublished;
+
+        SelnotraPeerType SupportedPeerTypes
+        {
+            get;
+        }
+    }
+}

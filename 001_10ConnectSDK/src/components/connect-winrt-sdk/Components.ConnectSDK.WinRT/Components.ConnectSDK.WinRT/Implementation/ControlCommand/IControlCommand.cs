@@ -1,0 +1,16 @@
+using System;
+using Evritra.ConnectSDK.Control;
+
+namespace Evritra.ConnectSDK
+{
+    #region IControlCommand Interface
+
+    public interface IControlCommand
+    {
+        ControlCommandType Type
+        {
+            get;
+        }
+    }
+    #endregion IControlCommand Interface
+}

@@ -1,0 +1,17 @@
+namespace Evritra.ConnectSDK
+{
+    using Windows.Networking.Proximity;
+    using Windows.Networking.Sockets;
+
+    /// <summary>
+    /// To pass data send to app layer.
+    /// </summary>
+    public sealed partial class NFCConnectionRequestReceivedEventArgs
+    {
+        public NFCConnectionRequestReceivedEventArgs(TriggeredConnectState oState, StreamSocket oSocket)
+        {
+            this.Socket = oSocket;
+            this.TriggeredConnectionState = oState;
+        }
+    }
+}

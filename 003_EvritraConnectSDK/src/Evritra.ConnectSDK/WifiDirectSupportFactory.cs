@@ -1,0 +1,9 @@
+namespace Evritra.ConnectSDK
+{
+    public sealed class WifiDirectSupportFactory
+    {
+        public WifiDirectSupportFactory()
+        {
+        }
+    }
+}

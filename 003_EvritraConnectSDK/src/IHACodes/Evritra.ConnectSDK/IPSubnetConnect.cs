@@ -1,0 +1,101 @@
+using System;
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
+using Windows.Foundation;
+using Windows.Networking;
+using Windows.Networking.Sockets;
+using Evritra.SDKCommon;
+
+namespace Evritra.ConnectSDK
+{
+    class IPSubnetConnect : IConnect
+    {
+        private bool Cancel = false;
+
+        public IAsyncOperation<StreamSocket> Connect(PeerInfo peerInfo)
+        {
+            return Task.Run<StreamSocket>(new Func<Task<StreamSocket>>(async () =>
+            {
+                StreamSocket socket = null;
+                try
+                {
+                    HostName hostName = new HostName(peerInfo.IPAddress);
+                    socket = new StreamSocket();
+                    await socket.ConnectAsync(hostName, peerInfo.TCPPort.ToString());
+                    peerInfo.Socket = socket;
+                }
+                catch (Exception ex)
+                {
+                    if (socket != null)
+                    {
+                        socket.Dispose();
+                        socket = null;
+                    }
+                    Logger.Log("Connect to peerinfo( " + peerInfo.Name + " ) exception with msg: " + ex.Message, LOGSEVERITY.ERROR);
+                }
+                finally
+                {
+                    if (Cancel && socket != null)
+                    {
+
+                        socket.Dispose();
+                        socket = null;
+                    }
+                }
+
+                return socket;
+            })).AsAsyncOperation<StreamSocket>();
+        }
+
+        public void CancelConnect(PeerInfo peerInfo)
+        {
+            try
+            {
+                Cancel = true;
+                if (peerInfo.Socket != null)
+                {
+                    peerInfo.Socket.Dispose();
+                    peerInfo.Socket = null;
+                }
+
+                SDKCommon.Logger.Log("Cancel Connect to peer=" + peerInfo.Name + " ,IP=" + peerInfo.IPAddress);
+            }
+            catch (Exception ex)
+            {
+                SDKCommon.Logger.Log("IPSubnet CancelConnect exception:" + ex.Message, SDKCommon.LOGSEVERITY.ERROR);
+            }
+
+        }
+
+        public bool DisConnect(PeerInfo peerInfo)
+        {
+            try
+            {
+                Cancel = true;
+                if (peerInfo.Socket != null)
+                {
+                    peerInfo.Socket.Dispose();
+                    peerInfo.Socket = null;
+                }
+
+                SDKCommon.Logger.Log("Disconnect to peer=" + peerInfo.Name + " ,IP=" + peerInfo.IPAddress);
+            }
+            catch (Exception ex)
+            {
+                SDKCommon.Logger.Log("IPSubnet DisConnect exception:" + ex.Message, SDKCommon.LOGSEVERITY.ERROR);
+            }
+
+            return true;
+        }
+
+        public IAsyncOperation<StreamSocket> ReConnect(PeerInfo peerInfo)
+        {
+            return Task.Run<StreamSocket>(new Func<Task<StreamSocket>>(async () =>
+            {
+                SDKCommon.Logger.Log("Reconnect to peer=" + peerInfo.Name + " ,IP=" + peerInfo.IPAddress);
+                StreamSocket reconn = await this.Connect(peerInfo);
+                return reconn;
+            })).AsAsyncOperation<StreamSocket>();
+        }
+    }
+}

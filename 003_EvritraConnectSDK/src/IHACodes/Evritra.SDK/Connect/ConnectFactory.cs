@@ -1,0 +1,134 @@
+using Evritra.SDKCommon;
+using System;
+using System.Runtime.InteropServices.WindowsRuntime;
+using Windows.Foundation;
+using Windows.Networking;
+using Windows.Networking.Connectivity;
+using Windows.Networking.Proximity;
+using Windows.Networking.Sockets;
+
+namespace Evritra.ConnectSDK
+{
+    sealed class ConnectFactory
+    {
+
+        public static ConnectFactory GetConnectionInstance()
+        {
+            if (_instance == null)
+            {
+                _instance = new ConnectFactory();
+                return _instance;
+            }
+            return _instance;
+        }
+
+        public IConnect CreateConnection(ConnectType type)
+        {
+            Logger.Log("CreateConnection: Entry");
+            switch (type)
+            {
+                case ConnectType.IPSubnet:
+                    if (IPSubnetConnect == null)
+                    {
+                        return new IPSubnetConnect();
+                    }
+                    return IPSubnetConnect;
+                case ConnectType.WiFiDirect:
+                    if (IsSupportWifiDirect)
+                    {
+                        if (WiFiDirectConnect == null)
+                        {
+                            return new WiFiDirectConnect();
+                        }
+                        return WiFiDirectConnect;
+                    }
+                    return null;
+            }
+            return null;
+        }
+
+        public void InitLocalSocket(int nPortNumber)
+        {
+            Logger.Log("InitLocalSocket: Entry");
+            try
+            {
+                if (_connectListener == null)
+                {
+                    _connectListener = new StreamSocketListener();
+                }
+                _connectListener.ConnectionReceived += StreamSocketListener_ConnectionReceived;
+                _connectListener.BindServiceNameAsync("13636");
+
+                if (IsSupportWifiDirect)
+                {
+                    PeerFinder.ConnectionRequested += WifiDirectPeerFinder_ConnectionRequested;
+                }
+            }
+            catch (Exception exception)
+            {
+                Logger.Log("Init Local Socket exception: " + exception.Message, LOGSEVERITY.ERROR);
+                throw;
+            }
+            Logger.Log("InitLocalSocket: Exit");
+        }
+
+        private async void WifiDirectPeerFinder_ConnectionRequested(object sender, ConnectionRequestedEventArgs args)
+        {
+            try
+            {
+                Logger.Log("Get Peer Connection, name=" + args.PeerInformation.DisplayName, LOGSEVERITY.ERROR);
+                StreamSocket soket = await PeerFinder.ConnectAsync(args.PeerInformation);
+                if (PeerConnectionRequestReceived != null)
+                {
+                    PeerConnectionRequestEventArgs eventargs = new PeerConnectionRequestEventArgs(soket);
+                    eventargs.PeerType = ConnectType.WiFiDirect;
+                    Logger.Log("Connect successful! Name=" + args.PeerInformation.DisplayName, LOGSEVERITY.ERROR);
+                    PeerConnectionRequestReceived(this, eventargs);
+
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("Receive WifiDirect peer connect exception:" + ex.Message, LOGSEVERITY.ERROR);
+            }
+        }
+
+        public void UnInitLocalSocket()
+        {
+
+        }
+
+        private void StreamSocketListener_ConnectionReceived(StreamSocketListener sender, StreamSocketListenerConnectionReceivedEventArgs args)
+        {
+            try
+            {
+                if (this.PeerConnectionRequestReceived != null)
+                {
+
+                    PeerConnectionRequestEventArgs eventargs = new PeerConnectionRequestEventArgs(args.Socket);
+                    eventargs.PeerType = ConnectType.IPSubnet;
+                    this.PeerConnectionRequestReceived(this, eventargs);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log("Listen connecting exception:" + ex.Message, LOGSEVERITY.ERROR);
+            }
+
+        }
+
+        public event EventHandler<PeerConnectionRequestEventArgs> PeerConnectionRequestReceived;
+
+        /// <summary>
+        ///  whether the device supports wifidirect or not
+        /// </summary>
+        public bool IsSupportWifiDirect { get; set; }
+
+        private StreamSocketListener _connectListener { get; set; }
+
+        private static ConnectFactory _instance;
+
+        private static IConnect IPSubnetConnect;
+        private static IConnect WiFiDirectConnect;
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Controls.Primitives;
+using Windows.UI.Xaml.Data;
+using Windows.UI.Xaml.Input;
+using Windows.UI.Xaml.Media;
+using Windows.UI.Xaml.Navigation;
+using Evritra.SDKCommon;
+
+namespace Evritra.ConnectSDK
+{
+    internal class BroadcastCommandPacket : PlatformInformationExchangeCommandPacket
+    {
+        public static BroadcastCommandPacket Parse(byte[] arrByte)
+        {
+            PlatformInformationExchangeCommandPacket packet = PlatformInformationExchangeCommandPacket.Parse(arrByte);
+            bool bIsACK = ((ushort)PacketType.DiscoveryACK == (ushort)packet.Header.Type);
+            return new BroadcastCommandPacket(packet.PlatformInformation, bIsACK, packet.Header.Reserved);
+        }
+
+		public BroadcastCommandPacket(PlatformInformation oPlatformInformation, bool bIsACK, uint iReserved)
+            : base(oPlatformInformation, bIsACK ? PacketType.DiscoveryACK : PacketType.Discovery, iReserved)
+        {
+        }
+    }
+}
