@@ -5,6 +5,10 @@ namespace Evritra.SDKCommon
         Unknown = 0,
         Error = 1,
         Information = 2,
-        Reserved = 3
+        Reserved = 3,
+        ERROR = Error,
+        Info = Information,
+        WARNING = Information,
+        DEBUG = Information
     }
 }

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute { }
+}
+
+namespace Evritra.Tests
+{
+    /// <summary>Points the product's settings at this machine before any test runs.</summary>
+    static class TestEnvironment
+    {
+        public static readonly string Public = Path.Combine(Path.GetTempPath(), "evritra-tests-" + Guid.NewGuid().ToString("N"));
+
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            Directory.CreateDirectory(Public);
+            Environment.SetEnvironmentVariable("public", Public);
+            Environment.SetEnvironmentVariable("EVRITRA_BROADCAST_ADDRESS", "127.0.0.2");
+        }
+
+        /// <summary>Waits until the condition holds, or the time is up.</summary>
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+    }
+}
