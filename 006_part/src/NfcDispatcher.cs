@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Text;
@@ -279,9 +280,15 @@ namespace NalService
             if (bMessageBoxShow && !m_bMsgBoxShown)
             {
                 m_bMsgBoxShown = true;
-                MessageBox.Show(strQuickCastNotFound);
+                ShowQuickCastNotFound();
                 m_bMsgBoxShown = false;
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ShowQuickCastNotFound()
+        {
+            MessageBox.Show(strQuickCastNotFound);
         }
     }
 

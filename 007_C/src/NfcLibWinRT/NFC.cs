@@ -6,10 +6,7 @@ using Windows.Devices.Enumeration;
 using Windows.Storage.Streams;
 using Windows.Networking.Proximity;
 using Windows.Foundation;
-using Windows.Security.Cryptography;
 using Windows.System.Threading;
-using Windows.Security.ExchangeActiveSyncProvisioning;
-using Windows.Security.Cryptography.Core;
 using Windows.Storage;
 using Windows.ApplicationModel;
 

@@ -1,4 +1,4 @@
-using NFC;
+using static NfcLibWinRT.NFC;
 using System;
 using Windows.System.Threading;
 
