@@ -1,11 +1,15 @@
-// Stand-in for Windows.Networking.Proximity (the NFC radio). GetDefault() gives one simulated radio that keeps the
-// subscriptions and publications made on it. ProximityDevice.Tap and TapWriteableTag are its only input: a peer
-// device or a writeable tag touching the radio.
+// Stand-in for Windows.Networking.Proximity. The NFC radio: GetDefault() gives one simulated radio that keeps the
+// subscriptions and publications made on it; ProximityDevice.Tap and TapWriteableTag are its only input, a peer
+// device or a writeable tag touching the radio. WiFi Direct (PeerFinder): this machine has no such radio, so no
+// discovery type is supported and a search finds nobody.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text;
+using System.Threading.Tasks;
+using Windows.Foundation;
+using Windows.Networking.Sockets;
 using Windows.Storage.Streams;
 
 namespace Windows.Networking.Proximity
@@ -109,5 +113,62 @@ namespace Windows.Networking.Proximity
                 publication.Value.Item3?.Invoke(this, publication.Key);
             return transmitted.Select(p => p.Value.Item2).ToList();
         }
+    }
+
+    [Flags]
+    public enum PeerDiscoveryTypes : uint
+    {
+        None = 0,
+        Browse = 1,
+        Triggered = 2
+    }
+
+    public enum TriggeredConnectState
+    {
+        PeerFound = 0,
+        Listening = 1,
+        Connecting = 2,
+        Completed = 3,
+        Canceled = 4,
+        Failed = 5
+    }
+
+    public sealed class PeerInformation
+    {
+        public string DisplayName { get; }
+    }
+
+    public sealed class ConnectionRequestedEventArgs
+    {
+        public PeerInformation PeerInformation { get; }
+    }
+
+    public static class PeerFinder
+    {
+        public static bool AllowBluetooth { get; set; }
+
+        public static bool AllowWiFiDirect { get; set; }
+
+        public static string DisplayName { get; set; }
+
+        public static PeerDiscoveryTypes SupportedDiscoveryTypes => PeerDiscoveryTypes.None;
+
+#pragma warning disable CS0067 // no peer can ask without a radio
+        public static event TypedEventHandler<object, ConnectionRequestedEventArgs> ConnectionRequested;
+#pragma warning restore CS0067
+
+        public static void Start()
+        {
+        }
+
+        public static void Stop()
+        {
+        }
+
+        public static IAsyncOperation<IReadOnlyList<PeerInformation>> FindAllPeersAsync() =>
+            Task.FromResult<IReadOnlyList<PeerInformation>>(new PeerInformation[0]).AsAsyncOperation();
+
+        public static IAsyncOperation<StreamSocket> ConnectAsync(PeerInformation peerInformation) =>
+            Task.FromException<StreamSocket>(new InvalidOperationException("There is no WiFi Direct radio.")).AsAsyncOperation();
     }
 }

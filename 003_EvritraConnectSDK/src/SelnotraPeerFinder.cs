@@ -30,7 +30,7 @@ namespace Evritra.ConnectSDK
         /// 启动设备发现
         /// </summary>
         /// <returns>成功返回true</returns>
-        public bool StartSelnotraPeerDiscovery(ePORT PrimaryPort)
+        public bool StartSelnotraPeerDiscovery(SelnotraConnectPort PrimaryPort)
         {
             InitDiscoveryProtocol();
 
@@ -52,7 +52,7 @@ namespace Evritra.ConnectSDK
                         _selnotraUPNPDevSearch.SearchDeviceEventReceived += SearchDeviceEventReceived;
                     }
 
-                    _oNFCTrigger.NFCExchangeInfoPublished += NFCExchangeInfoPublished;
+                    _oNFCTrigger.NFCExchangeInfoPublished += (sender, args) => NFCExchangeInfoPublished?.Invoke(this, args);
                     _oNFCTrigger.NFCExchangeInfoReady += _oNFCTrigger_NFCExchangeInfoReady;
 
                     if (AllowSelnotraDeviceWiFiDirect)
@@ -153,12 +153,12 @@ namespace Evritra.ConnectSDK
         /// 获取已发现的LNV设备列表
         /// </summary>
         /// <returns>设备列表</returns>
-        public IAsyncOperation<IEnumerable<PeerInfo>> GetSelnotraPeersListAsync()
+        public IAsyncOperation<IEnumerable<SelnotraPeerInformation>> GetSelnotraPeersListAsync()
         {
-            return Task.Run<IEnumerable<PeerInfo>>(async () =>
+            return Task.Run<IEnumerable<SelnotraPeerInformation>>(async () =>
             {
-                IList<PeerInfo> searchReultList1 = new List<PeerInfo>();
-                IList<PeerInfo> searchReultList2 = new List<PeerInfo>();
+                IList<SelnotraPeerInformation> searchReultList1 = new List<SelnotraPeerInformation>();
+                IList<SelnotraPeerInformation> searchReultList2 = new List<SelnotraPeerInformation>();
 
                 try
                 {
@@ -214,7 +214,7 @@ namespace Evritra.ConnectSDK
         /// </summary>
         /// <param name="oPeerInfo">连接的设备信息</param>
         /// <returns>IAsyncOperation&lt;StreamSocket&gt;</returns>
-        public IAsyncOperation<StreamSocket> ConnectSelnotraPeerAsync(PeerInfo oPeerInfo)
+        public IAsyncOperation<StreamSocket> ConnectSelnotraPeerAsync(SelnotraPeerInformation oPeerInfo)
         {
             oPeerInfo.TCPPort = (int)eAppPort; 
             return Task.Run(async () =>
@@ -222,12 +222,12 @@ namespace Evritra.ConnectSDK
                     StreamSocket _socket = null;
                     Logger.Log("ConnectSelnotraPeerAsync Entry.");
 
-                    if (oPeerInfo.Type.HasFlag(PeerType.IPSubnet))
+                    if (oPeerInfo.Type.HasFlag(SelnotraPeerType.IPSubnet))
                     {
                         try
                         {
-                            _socket = await ConnectFactory.GetConnectionInstance().CreateConnection(PeerType.IPSubnet).Connect(oPeerInfo);
-                            oPeerInfo.Type = PeerType.IPSubnet;
+                            _socket = await ConnectFactory.GetConnectionInstance().CreateConnection(SelnotraPeerType.IPSubnet).Connect(oPeerInfo);
+                            oPeerInfo.Type = SelnotraPeerType.IPSubnet;
                             oPeerInfo.Socket = _socket;
                             controlCommander.SocketException += PeerFinder_SocketException;
                             this.controlCommander.CreateConnection(oPeerInfo.IPAddress, (int)this.eAppPort - 1);
@@ -237,12 +237,12 @@ namespace Evritra.ConnectSDK
                             Logger.Log("Connect by IPSubnet failure, peerName=" + oPeerInfo.Name + "ex=" + ex.Message, LOGSEVERITY.ERROR);
                         }
                     }
-                    if (AllowSelnotraDeviceWiFiDirect && _socket ==null && oPeerInfo.Type.HasFlag(PeerType.WiFiDirect))
+                    if (AllowSelnotraDeviceWiFiDirect && _socket ==null && oPeerInfo.Type.HasFlag(SelnotraPeerType.WiFiDirect))
                     {
                         try
                         {
-                            _socket = await ConnectFactory.GetConnectionInstance().CreateConnection(PeerType.WiFiDirect).Connect(oPeerInfo);
-                            oPeerInfo.Type = PeerType.WiFiDirect;
+                            _socket = await ConnectFactory.GetConnectionInstance().CreateConnection(SelnotraPeerType.WiFiDirect).Connect(oPeerInfo);
+                            oPeerInfo.Type = SelnotraPeerType.WiFiDirect;
                             oPeerInfo.Socket = _socket;
                         }
                         catch(Exception ex)
@@ -260,7 +260,7 @@ namespace Evritra.ConnectSDK
         /// 取消连接设备
         /// </summary>
         /// <param name="oPeerInfo">连接的设备信息</param>
-        public void CancelConnectSelnotraPeer(PeerInfo oPeerInfo)
+        public void CancelConnectSelnotraPeer(SelnotraPeerInformation oPeerInfo)
         {
             ConnectFactory.GetConnectionInstance().CreateConnection(oPeerInfo.Type).CancelConnect(oPeerInfo);
 
@@ -270,14 +270,14 @@ namespace Evritra.ConnectSDK
         /// 停止连接设备
         /// </summary>
         /// <param name="oPeerInfo">连接的设备信息</param>
-        public void DisconnectSelnotraPeer(PeerInfo oPeerInfo)
+        public void DisconnectSelnotraPeer(SelnotraPeerInformation oPeerInfo)
         {
-            if (oPeerInfo.Type.HasFlag(PeerType.IPSubnet))
+            if (oPeerInfo.Type.HasFlag(SelnotraPeerType.IPSubnet))
             {
                 try
                 {
                     Logger.Log("try to disconnect by IPSubnet, peerName=" + oPeerInfo.Name, LOGSEVERITY.WARNING);
-                    ConnectFactory.GetConnectionInstance().CreateConnection(PeerType.IPSubnet).DisConnect(oPeerInfo);
+                    ConnectFactory.GetConnectionInstance().CreateConnection(SelnotraPeerType.IPSubnet).DisConnect(oPeerInfo);
                     controlCommander.DisConnect();
                 }
                 catch (Exception ex)
@@ -285,12 +285,12 @@ namespace Evritra.ConnectSDK
                     Logger.Log("disconnect by IPSubnet failure, peerName=" + oPeerInfo.Name + ", ex=" + ex.Message, LOGSEVERITY.WARNING);
                 }
             }
-            if (oPeerInfo.Type.HasFlag(PeerType.WiFiDirect) && AllowSelnotraDeviceWiFiDirect)
+            if (oPeerInfo.Type.HasFlag(SelnotraPeerType.WiFiDirect) && AllowSelnotraDeviceWiFiDirect)
             {
                 try
                 {
                     Logger.Log("try to disconnect by wifi direct, peerName=" + oPeerInfo.Name, LOGSEVERITY.WARNING);
-                    ConnectFactory.GetConnectionInstance().CreateConnection(PeerType.WiFiDirect).DisConnect(oPeerInfo);
+                    ConnectFactory.GetConnectionInstance().CreateConnection(SelnotraPeerType.WiFiDirect).DisConnect(oPeerInfo);
                 }
                 catch (Exception ex)
                 {
@@ -403,17 +403,17 @@ namespace Evritra.ConnectSDK
             set { _AllowSelnotraDeviceWiFiDirect = value; }
         }
     
-        public PeerType SupportedPeerTypes
+        public SelnotraPeerType SupportedPeerTypes
         {
             get
             {
-                PeerType sptp = PeerType.Unkonwn;
+                SelnotraPeerType sptp = SelnotraPeerType.Unkonwn;
                 if (_oNFCTrigger.IsSupportNFC)
-                    sptp |= PeerType.NFC;
-                if (!PeerFinder.SupportedDiscoveryTypes.HasFlag(PeerDiscoveryTypes.Browse))
-                    sptp |= PeerType.WiFiDirect;
+                    sptp |= SelnotraPeerType.NFC;
+                if (PeerFinder.SupportedDiscoveryTypes.HasFlag(PeerDiscoveryTypes.Browse))
+                    sptp |= SelnotraPeerType.WiFiDirect;
 
-                sptp |= PeerType.IPSubnet;
+                sptp |= SelnotraPeerType.IPSubnet;
                 return sptp;
             }
         }
@@ -426,7 +426,7 @@ namespace Evritra.ConnectSDK
         /// </summary>
         /// <param name="sender">事件发起者</param>
         /// <param name="args">事件参数</param>
-        public event EventHandler<FindSelnotraPeersEventArgs> SelnotraFindPeersEvent;
+        public event EventHandler<SelnotraFindPeersEventArgs> SelnotraFindPeersEvent;
 
         /// <summary>
         /// 处理设备连接请求的事件
@@ -447,7 +447,7 @@ namespace Evritra.ConnectSDK
         /// </summary>
         /// <param name="sender">事件发起者</param>
         /// <param name="args">事件参数</param>
-        public event EventHandler<NFCConnectionRequestEventArgs> NFCConnectionRequestReceived;
+        public event EventHandler<NFCConnectionRequestReceivedEventArgs> NFCConnectionRequestReceived;
 
         /// <summary>
         /// 被扫描到后NFC协商交互发生时处理.
@@ -463,9 +463,9 @@ namespace Evritra.ConnectSDK
         /// <summary>
         /// 方法：PeerInfo 对象列表结果Merge
         /// </summary>
-        protected IList<PeerInfo> MergePeerLists(IList<PeerInfo> list1, IList<PeerInfo> list2)
+        protected IList<SelnotraPeerInformation> MergePeerLists(IList<SelnotraPeerInformation> list1, IList<SelnotraPeerInformation> list2)
         {
-            IList<PeerInfo> mergedList = new List<PeerInfo>();
+            IList<SelnotraPeerInformation> mergedList = new List<SelnotraPeerInformation>();
             mergedList = list1;
             foreach (var peer in list2)
             {
@@ -483,7 +483,7 @@ namespace Evritra.ConnectSDK
         /// <param name="peerInfo"></param>
         /// <param name="list"></param>
         /// <returns></returns>
-        protected bool IsPeerAlreadyAdded(PeerInfo peerInfo, IList<PeerInfo> list)
+        protected bool IsPeerAlreadyAdded(SelnotraPeerInformation peerInfo, IList<SelnotraPeerInformation> list)
         {
             bool bFound = false;
             foreach (var p in list)
@@ -518,14 +518,14 @@ namespace Evritra.ConnectSDK
             Logger.Log("_connectInstance_PeerConnectionRequestReceived exit");
         }
 
-        private void SearchDeviceEventReceived(object sender, SearchDeviceEventArgs e)
+        private void SearchDeviceEventReceived(object sender, DeviceReceivedEventArgs e)
         {
             try
             {
                 //如果允许后台更新 且事件接口不为空
                 if (IsBackgroundUpdatePeerListEnabled && this.SelnotraFindPeersEvent != null)
                 {
-                    List<PeerInfo> list = new List<PeerInfo>();
+                    List<SelnotraPeerInformation> list = new List<SelnotraPeerInformation>();
                     list.Add(e.peerInfo);
                     Logger.Log("Call UI callback to Add LAN device, Name=" + e.peerInfo.Name + ", IP=" + e.peerInfo.IPAddress);
 
@@ -535,7 +535,7 @@ namespace Evritra.ConnectSDK
                         cachedPeerList.Add(e.peerInfo);
                         //判断UI回调不为空
                         //暂定先在GUI线程进行直接回调UI接口, 后续如果阻塞SearchDevice流程，再开启线程进行回调
-                        this.SelnotraFindPeersEvent(sender, new FindSelnotraPeersEventArgs(list, null));
+                        this.SelnotraFindPeersEvent(sender, new SelnotraFindPeersEventArgs(list, null));
                     }
                 }
                 else
@@ -562,11 +562,11 @@ namespace Evritra.ConnectSDK
 
                     var _NFCTriggerSocket = new Windows.Networking.Sockets.StreamSocket();
 
-                    await _NFCTriggerSocket.ConnectAsync(remoteHostName, "13636");
+                    await _NFCTriggerSocket.ConnectAsync(remoteHostName, ((int)eAppPort).ToString());
                     isNFCTriggerConnected = true;
 
                     Logger.Log("NFC trigger IPSubnet Connect successful. name=" + e.Info.HostName, LOGSEVERITY.WARNING);
-                    _connectInstance_PeerConnectionRequestReceived(this, new SelnotraPeerConnectionRequestedEventArgs(_NFCTriggerSocket) { IsCredible = true, PeerType = PeerType.IPSubnet });
+                    _connectInstance_PeerConnectionRequestReceived(this, new SelnotraPeerConnectionRequestedEventArgs(_NFCTriggerSocket) { IsCredible = true, PeerType = SelnotraPeerType.IPSubnet });
                 }
                 catch (Exception ex)
                 {
@@ -591,7 +591,7 @@ namespace Evritra.ConnectSDK
                     if (NFCTriggerSocket != null)
                     {
                         Logger.Log("NFC trigger to Wifi Connect successful. name=" + e.Info.HostName, LOGSEVERITY.WARNING);
-                        _connectInstance_PeerConnectionRequestReceived(this, new SelnotraPeerConnectionRequestedEventArgs(NFCTriggerSocket) { IsCredible = true, PeerType = PeerType.WiFiDirect });
+                        _connectInstance_PeerConnectionRequestReceived(this, new SelnotraPeerConnectionRequestedEventArgs(NFCTriggerSocket) { IsCredible = true, PeerType = SelnotraPeerType.WiFiDirect });
                     }
                     else
                     {
@@ -621,7 +621,7 @@ namespace Evritra.ConnectSDK
 
         public ISearch IPSubnetSearch = new IPSubnetSearch();
 
-        private IList<PeerInfo> cachedPeerList = new List<PeerInfo>();
+        private IList<SelnotraPeerInformation> cachedPeerList = new List<SelnotraPeerInformation>();
         
         public ISearch _selnotraUPNPDevSearch = new SelnotraUPnPSearchMetro();
 
@@ -629,7 +629,7 @@ namespace Evritra.ConnectSDK
 
         private ConnectFactory _connectInstance = ConnectFactory.GetConnectionInstance();
         
-        public ePORT eAppPort = ePORT.SelnotraDiscoveryApp_QuickCast;
+        public SelnotraConnectPort eAppPort = SelnotraConnectPort.SelnotraDiscoveryApp_QuickCast;
         
         private ControlCommander controlCommander = new ControlCommander();
         #endregion 

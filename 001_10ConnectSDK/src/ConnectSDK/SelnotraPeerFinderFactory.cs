@@ -1,5 +1,3 @@
-using Microsoft.Practices.ServiceLocation;
-
 namespace Evritra.ConnectSDK
 {
     /// <summary>

@@ -297,7 +297,7 @@ namespace ConnectSDKInterface
 
 		private SelnotraPeerConnectionRequestedEventArgs ConnectionArguments { get { return mConnectionArgs; } }
 		public Socket Socket { get { return (ConnectionArguments == null ? null : ConnectionArguments.Socket); } }
-		public SelnotraPeerType PeerType { get { return (ConnectionArguments == null ? SelnotraPeerType.Unknown : ConnectionArguments.PeerType); } }
+		public SelnotraPeerType PeerType { get { return (ConnectionArguments == null ? SelnotraPeerType.Unkonwn : ConnectionArguments.PeerType); } }
 
 		public const int INVALID_ID = 0;
 		private int mId;

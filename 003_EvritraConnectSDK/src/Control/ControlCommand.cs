@@ -23,10 +23,13 @@ namespace Evritra.ConnectSDK.Control
         Reserved = 16,
     }
 
-    public sealed class ControlCommand
+    public sealed class ControlCommand : IControlCommand
     {
         public ControlCommand(ControlCommandType commandType)
         {
+            Type = commandType;
         }
+
+        public ControlCommandType Type { get; private set; }
     }
 }

@@ -13,5 +13,9 @@ namespace Evritra.ConnectSDK
             this.Socket = oSocket;
             this.TriggeredConnectionState = oState;
         }
+
+        public StreamSocket Socket { get; private set; }
+
+        public TriggeredConnectState TriggeredConnectionState { get; private set; }
     }
 }

@@ -13,7 +13,7 @@ namespace Evritra.ConnectSDK
     {
         bool Cancel = false;
 
-        public IAsyncOperation<StreamSocket> Connect(PeerDeviceInfo peerInfo)
+        public IAsyncOperation<StreamSocket> Connect(SelnotraPeerInformation peerInfo)
         {
             return Task.Run(async () =>
             {
@@ -92,7 +92,7 @@ namespace Evritra.ConnectSDK
             return socket;
         }
 
-        public void CancelConnect(PeerDeviceInfo peerInfo)
+        public void CancelConnect(SelnotraPeerInformation peerInfo)
         {
             try
             {
@@ -113,7 +113,7 @@ namespace Evritra.ConnectSDK
             }
         }
 
-        public bool DisConnect(PeerDeviceInfo peerInfo)
+        public bool DisConnect(SelnotraPeerInformation peerInfo)
         {
             try
             {
@@ -138,7 +138,7 @@ namespace Evritra.ConnectSDK
         }
 
 
-        public IAsyncOperation<StreamSocket> ReConnect(PeerDeviceInfo peerInfo)
+        public IAsyncOperation<StreamSocket> ReConnect(SelnotraPeerInformation peerInfo)
         {
             return Task.Run(async () =>
             {

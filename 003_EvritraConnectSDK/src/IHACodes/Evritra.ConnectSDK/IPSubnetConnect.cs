@@ -12,7 +12,7 @@ namespace Evritra.ConnectSDK
     {
         private bool Cancel = false;
 
-        public IAsyncOperation<StreamSocket> Connect(PeerInfo peerInfo)
+        public IAsyncOperation<StreamSocket> Connect(SelnotraPeerInformation peerInfo)
         {
             return Task.Run<StreamSocket>(new Func<Task<StreamSocket>>(async () =>
             {
@@ -47,7 +47,7 @@ namespace Evritra.ConnectSDK
             })).AsAsyncOperation<StreamSocket>();
         }
 
-        public void CancelConnect(PeerInfo peerInfo)
+        public void CancelConnect(SelnotraPeerInformation peerInfo)
         {
             try
             {
@@ -67,7 +67,7 @@ namespace Evritra.ConnectSDK
 
         }
 
-        public bool DisConnect(PeerInfo peerInfo)
+        public bool DisConnect(SelnotraPeerInformation peerInfo)
         {
             try
             {
@@ -88,7 +88,7 @@ namespace Evritra.ConnectSDK
             return true;
         }
 
-        public IAsyncOperation<StreamSocket> ReConnect(PeerInfo peerInfo)
+        public IAsyncOperation<StreamSocket> ReConnect(SelnotraPeerInformation peerInfo)
         {
             return Task.Run<StreamSocket>(new Func<Task<StreamSocket>>(async () =>
             {

@@ -1,12 +1,7 @@
 using System;
 using System.Text;
-using Windows.ApplicationModel.AppService;
-using Windows.Security.Cryptography;
 using Windows.Storage;
 using Windows.Storage.Streams;
-using Windows.UI.Popups;
-using Windows.UI.Xaml.Controls;
-using Windows.UI.Xaml.Media;
 
 namespace Evritra.ConnectSDK
 {

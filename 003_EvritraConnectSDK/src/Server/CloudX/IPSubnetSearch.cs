@@ -16,7 +16,7 @@ namespace Evritra.ConnectSDK
         private DatagramSocket _datagramSocket = null;
         private DatagramSocket _clientSocket = null;
 
-        public IAsyncAction InitSearchTask(bool bEnableDiscoveryHost, AppPort ePort)
+        public IAsyncAction InitSearchTask(bool bEnableDiscoveryHost, SelnotraConnectPort ePort)
          {
             bIsDiscoveryHostEnabled = bEnableDiscoveryHost;
             eAppPort = ePort;
@@ -57,9 +57,9 @@ namespace Evritra.ConnectSDK
             }).AsAsyncAction();
         }
 
-        public IAsyncOperation<IEnumerable<EvritraPeer>> GetPeerListAsync()
+        public IAsyncOperation<IEnumerable<SelnotraPeerInformation>> GetPeerListAsync()
         {
-            return Task.Run(() => { return (IEnumerable<EvritraPeer>)peerList; }).AsAsyncOperation<IEnumerable<EvritraPeer>>();
+            return Task.Run(() => { return (IEnumerable<SelnotraPeerInformation>)peerList; }).AsAsyncOperation<IEnumerable<SelnotraPeerInformation>>();
         }
 
         protected virtual void Dispose(bool disposing)
@@ -84,7 +84,7 @@ namespace Evritra.ConnectSDK
         /// <summary>
         /// 创建搜索Device事件注册通知
         /// </summary>
-        public event EventHandler<ISearchArgs> SearchDeviceEventReceived;
+        public event EventHandler<DeviceReceivedEventArgs> SearchDeviceEventReceived;
 
         #region private function and member
         private IAsyncAction SendDiscoverypacket()
@@ -95,7 +95,7 @@ namespace Evritra.ConnectSDK
                 {
                     BroadcastCommandPacket packet = GetBroadcastDiscoveryPacket((uint)eAppPort);
 
-                    HostName remoteHostName = new HostName("255.255.255.255");
+                    HostName remoteHostName = new HostName(Environment.GetEnvironmentVariable("EVRITRA_BROADCAST_ADDRESS") ?? "255.255.255.255");
                     var stream = await _clientSocket.GetOutputStreamAsync(remoteHostName, Convert.ToString((int)eAppPort));
                     for (int i = 0; i < 5; ++i)
                     {
@@ -155,11 +155,11 @@ namespace Evritra.ConnectSDK
                 if ((uint)eAppPort != packet.Header.Reserved)
                     return;
 
-                EvritraPeer peer = new EvritraPeer();
+                SelnotraPeerInformation peer = new SelnotraPeerInformation();
                 // 获得IP地址
                 peer.IPAddress = args.RemoteAddress.CanonicalName;
                 // 设置连接类型
-                peer.Type = PeerType.IPSubnet;
+                peer.Type = SelnotraPeerType.IPSubnet;
                 // 获得平台信息
                 peer.PlatformInformation = new PlatformInformation(packet.PlatformInformation);
 
@@ -176,7 +176,7 @@ namespace Evritra.ConnectSDK
                 {
                     if (!IsExistPeerList(peer.PlatformInformation.HostName) && null != SearchDeviceEventReceived)
                     {
-                        SearchDeviceEventReceived(this, new ISearchArgs(peer));
+                        SearchDeviceEventReceived(this, new DeviceReceivedEventArgs(peer));
                         Logger.Log("Send LAN device to Search Event, Name=" + peer.Name + ", IP=" + peer.IPAddress);
                         peerList.Add(peer);
                     }
@@ -222,10 +222,10 @@ namespace Evritra.ConnectSDK
         }
         #endregion
 
-        List<EvritraPeer> peerList = new List<EvritraPeer>();
+        List<SelnotraPeerInformation> peerList = new List<SelnotraPeerInformation>();
 
         bool bIsDiscoveryHostEnabled = false;
-        AppPort eAppPort = AppPort.SelnotraDiscoveryApp_QuickCast;
+        SelnotraConnectPort eAppPort = SelnotraConnectPort.SelnotraDiscoveryApp_QuickCast;
 
         CancellationTokenSource DatagramSocketHandleToken = null;
     }

@@ -5,11 +5,11 @@ namespace Evritra.ConnectSDK.EventArgs
 {
 	class NFCExchangeInfoReadyEventArgs
 	{
-		public NFCExchangeInfoReadyEventArgs(NFCExchangeInfo oInfo)
+		public NFCExchangeInfoReadyEventArgs(TriggerExchangeInfo oInfo)
 		{
 			Info = oInfo;
 		}
 
-		public NFCExchangeInfo Info { get; private set; }
+		public TriggerExchangeInfo Info { get; private set; }
 	}
 }

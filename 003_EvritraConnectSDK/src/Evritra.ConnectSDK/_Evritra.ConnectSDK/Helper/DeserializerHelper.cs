@@ -6,14 +6,10 @@ using System.Runtime.Serialization;
 using Windows.Storage.Streams;
 using Evritra.ConnectSDK.Control;
 using Evritra.ConnectSDK.EventArgs;
-using Evritra.ConnectSDK.FileManage;
 using Evritra.ConnectSDK.Trigger;
 
-using Windows.Security.Cryptography.Core;
 using System.Xml;
-using Windows.Security.Cryptography.Certificates;
 using Windows.Storage;
-using Windows.Graphics.Imaging;
 
 namespace Evritra.ConnectSDK
 {

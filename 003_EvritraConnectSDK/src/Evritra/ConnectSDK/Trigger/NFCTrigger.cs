@@ -45,7 +45,7 @@ namespace Evritra.ConnectSDK.Trigger
                     try
                     {
                         CancelPubilsh();
-                        ExchangeInfo oExchangeInfo = new ExchangeInfo();
+                        TriggerExchangeInfo oExchangeInfo = new TriggerExchangeInfo();
                         oExchangeInfo.IP = NetworkInterfaceHelper.CurrentIPAddress();
                         if (String.IsNullOrEmpty(oExchangeInfo.IP)
                             && ((PeerFinder.SupportedDiscoveryTypes & PeerDiscoveryTypes.Browse) != PeerDiscoveryTypes.Browse))
@@ -55,17 +55,17 @@ namespace Evritra.ConnectSDK.Trigger
                         }
                         if ((PeerFinder.SupportedDiscoveryTypes & PeerDiscoveryTypes.Browse) == PeerDiscoveryTypes.Browse)
                         {
-                            oExchangeInfo.SupportedPeerTypes = PeerTypes.IPSubnet | PeerTypes.WiFiDirect;
+                            oExchangeInfo.SupportedPeerTypes = SelnotraPeerType.IPSubnet | SelnotraPeerType.WiFiDirect;
                         }
                         oExchangeInfo.IsBack = isback;
                         oExchangeInfo.HostName = PlatformInfo == null ? String.Empty : PlatformInfo.HostName;
-                        String strMessage = DeserializerHelper.Serialize<ExchangeInfo>(oExchangeInfo);
+                        String strMessage = DeserializerHelper.Serialize<TriggerExchangeInfo>(oExchangeInfo);
 
                         Logger.Log("my connection info is :" + strMessage);
 
                         byte[] aMessage = Encoding.Unicode.GetBytes(strMessage);
 
-                        int iError = _oNFCDevice.PublishData(AppID.AppID_1, PublishTo.NFC_VERBOSE_UI1, aMessage, (uint)aMessage.Length, ref _lPublishID, 60);
+                        int iError = _oNFCDevice.PublishData(AppID.QuickControl, PublishTo.NfcDevice, aMessage, (uint)aMessage.Length, out _lPublishID, 60);
                         if (iError == 0)
                         {
                             Logger.Log("Publish data successful");
@@ -92,7 +92,7 @@ namespace Evritra.ConnectSDK.Trigger
         {
             add
             {
-                return EventRegistrationTokenTable<EventHandler<NFCExchangeInfoReadyEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _NFCExchangeInfoReadyEventHandler).AddEventHandler(value);
+                EventRegistrationTokenTable<EventHandler<NFCExchangeInfoReadyEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref _NFCExchangeInfoReadyEventHandler).AddEventHandler(value);
             }
             remove
             {
@@ -119,7 +119,7 @@ namespace Evritra.ConnectSDK.Trigger
         {
             add
             {
-                return EventRegistrationTokenTable<EventHandler<Object>>.GetOrCreateEventRegistrationTokenTable(ref _NFCExchangeInfoPublishedEventHandler).AddEventHandler(value);
+                EventRegistrationTokenTable<EventHandler<Object>>.GetOrCreateEventRegistrationTokenTable(ref _NFCExchangeInfoPublishedEventHandler).AddEventHandler(value);
             }
             remove
             {
@@ -161,7 +161,7 @@ namespace Evritra.ConnectSDK.Trigger
                 _oDataReceivedCallback = __DataReceivedCallback;
 
                 _oNFCDevice.RegisterPublishDataCallback(_oPublishDatacallback);
-                int lError = _oNFCDevice.SubscribeForData(AppID.AppID_1, _oDataReceivedCallback);
+                int lError = _oNFCDevice.SubscribeForData(AppID.QuickControl, _oDataReceivedCallback);
 
                 switch (lError)
                 {
@@ -192,7 +192,7 @@ namespace Evritra.ConnectSDK.Trigger
         {
             if (_oNFCDevice != null)
             {
-                _oNFCDevice.UnSubscribeForData(AppID.AppID_1);
+                _oNFCDevice.UnSubscribeForData(AppID.QuickControl);
             }
         }
 
@@ -203,7 +203,7 @@ namespace Evritra.ConnectSDK.Trigger
         async void __MessageTransmittedCallback(long lpublishID, int iCallbackType)
         {
             // Publish CBT_MessageSent
-            if (iCallbackType == (int)CALLBACK_TYPE.CBT_MessageSent)
+            if (iCallbackType == CALLBACK_PUBLISH_SUCCESS)
             {
                 _lPublishID = -1;
             }
@@ -225,10 +225,10 @@ namespace Evritra.ConnectSDK.Trigger
             await Task.Run(() => 
             {
                 Logger.Log("__DataReceivedCallback entry");
-                if (AppID.AppID_1 == appId)
+                if (AppID.QuickControl == appId)
                 {
                     String strMessage = Encoding.Unicode.GetString(dataArray, 0, dataArray.Length);
-                    ExchangeInfo oNFCExchangeInfo = DeserializerHelper.Deserialize<ExchangeInfo>(strMessage);
+                    TriggerExchangeInfo oNFCExchangeInfo = DeserializerHelper.Deserialize<TriggerExchangeInfo>(strMessage);
                     if (oNFCExchangeInfo != null)
                     {
                         Logger.Log("peer connection info is :" + strMessage);

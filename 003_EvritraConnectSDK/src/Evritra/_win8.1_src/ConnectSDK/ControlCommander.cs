@@ -59,7 +59,7 @@ using System.Threading;
 		#endregion
         #region Events
         public event EventHandler<ControlCommandEventArgs> ControlCommandReceived;
-        public event EventHandler<TransferExceptionEventArgs> SocketException;
+        public event EventHandler<SelnotraPeerSocketExceptionEventArgs> SocketException;
         #endregion 
         StreamSocketListener _connectListener { get; set; }
         private StreamSocket _LiveSocket { get; set; }
@@ -88,7 +88,7 @@ using System.Threading;
                 Logger.Log("HeartBeatManager Init");
                 //heart beat init;
                 HeartBeatManager = new HeartBeatManager();
-                HeartBeatManager.HeartBeatExceptionHappened += new EventHandler<TransferExceptionEventArgs>(OnSocketException);
+                HeartBeatManager.HeartBeatExceptionHappened += new EventHandler<SelnotraPeerSocketExceptionEventArgs>(OnSocketException);
                 HeartBeatManager.SendHeartBeat += HeartBeatManager_SendHeartBeat;
                 Logger.Log("ControlCommander exit");
             }
@@ -110,7 +110,7 @@ using System.Threading;
                     byte[] buffer = new byte[nSize];
                     while (true)
                     {
-                        await LiveSocket.InputStream.ReadAsync(buffer.AsBuffer(), (uint)nSize, InputStreamOptions.None);
+                        if ((await LiveSocket.InputStream.ReadAsync(buffer.AsBuffer(), (uint)nSize, InputStreamOptions.None)).Length == 0) throw new System.IO.EndOfStreamException();
                         await HandleDataFromSocket(buffer);
                     }
                 }
@@ -118,7 +118,7 @@ using System.Threading;
                 {
                     SocketErrorStatus status = SocketError.GetStatus(ex.HResult);
                     Logger.Log("CreateReadPacketFromSocketTask, ex = " + ex.Message + ", status = " + status, LOGSEVERITY.ERROR);
-                    OnSocketException(this, new TransferExceptionEventArgs(status == SocketErrorStatus.Unknown ? TransferException.LocalIOException : TransferException.NetworkException));
+                    OnSocketException(this, new SelnotraPeerSocketExceptionEventArgs(status == SocketErrorStatus.Unknown ? SocketExceptionType.LocalIOException : SocketExceptionType.NetworkException));
                     token.Cancel();
                 }              
             }, token.Token);
@@ -150,7 +150,7 @@ using System.Threading;
 
                     SocketErrorStatus status = SocketError.GetStatus(ex.HResult);
                     Logger.Log("CreateWritePacketToSocketTask, ex = " + ex.Message + ", status = " + status, LOGSEVERITY.ERROR);
-                    OnSocketException(this, new TransferExceptionEventArgs(status == SocketErrorStatus.Unknown ? TransferException.LocalIOException : TransferException.NetworkException));
+                    OnSocketException(this, new SelnotraPeerSocketExceptionEventArgs(status == SocketErrorStatus.Unknown ? SocketExceptionType.LocalIOException : SocketExceptionType.NetworkException));
                     token.Cancel();
                 }
               
@@ -204,6 +204,11 @@ using System.Threading;
 
         public void UnInitLocalSocket()
         {
+            if (_connectListener != null)
+            {
+                _connectListener.Dispose();
+                _connectListener = null;
+            }
         }
 
         private void StreamSocketListener_ConnectionReceived(StreamSocketListener sender, StreamSocketListenerConnectionReceivedEventArgs args)
@@ -285,7 +290,7 @@ using System.Threading;
 
         #region Private Methods
         #region On Event
-        private void OnSocketException(object sender, TransferExceptionEventArgs args)
+        private void OnSocketException(object sender, SelnotraPeerSocketExceptionEventArgs args)
         {
             var temp = SocketException;
             if (temp != null)
@@ -293,7 +298,7 @@ using System.Threading;
                 Logger.Log("Got transfer exception, type=" + args.ExceptionType + ", name=" + args.FileName + ", message=" + args.Message);
                 temp(sender, args);
 
-                if (args.ExceptionType == TransferException.NetworkException)
+                if (args.ExceptionType == SocketExceptionType.NetworkException)
                 {
                     try
                     {
@@ -324,7 +329,7 @@ using System.Threading;
                 IControlCommand ctrlCommand = null;
 
                 var type = packet.Header.Type;
-                ctrlCommand = new GenericControlCommand(type.ParseControlCommandType());
+                ctrlCommand = new ControlCommand(type.ParseControlCommandType());
                 OnControlCommandReceived(this, new ControlCommandEventArgs(ctrlCommand));              
                
             }
@@ -352,7 +357,7 @@ using System.Threading;
         internal async Task HandleDataFromSocket(PacketHeader header, byte[] buffer)
         {
             Packet packet;
-            if (header.Protocol == PACKET_PROTOCOL.CONTROL_PROTOCOL)
+            if (header.Protocol == ProtocolType.CommandControl)
             {
                 packet = null;
                 try

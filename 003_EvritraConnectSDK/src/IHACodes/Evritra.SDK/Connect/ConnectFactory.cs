@@ -22,18 +22,18 @@ namespace Evritra.ConnectSDK
             return _instance;
         }
 
-        public IConnect CreateConnection(ConnectType type)
+        public IConnect CreateConnection(SelnotraPeerType type)
         {
             Logger.Log("CreateConnection: Entry");
             switch (type)
             {
-                case ConnectType.IPSubnet:
+                case SelnotraPeerType.IPSubnet:
                     if (IPSubnetConnect == null)
                     {
                         return new IPSubnetConnect();
                     }
                     return IPSubnetConnect;
-                case ConnectType.WiFiDirect:
+                case SelnotraPeerType.WiFiDirect:
                     if (IsSupportWifiDirect)
                     {
                         if (WiFiDirectConnect == null)
@@ -57,7 +57,7 @@ namespace Evritra.ConnectSDK
                     _connectListener = new StreamSocketListener();
                 }
                 _connectListener.ConnectionReceived += StreamSocketListener_ConnectionReceived;
-                _connectListener.BindServiceNameAsync("13636");
+                _connectListener.BindServiceNameAsync(nPortNumber.ToString());
 
                 if (IsSupportWifiDirect)
                 {
@@ -80,8 +80,8 @@ namespace Evritra.ConnectSDK
                 StreamSocket soket = await PeerFinder.ConnectAsync(args.PeerInformation);
                 if (PeerConnectionRequestReceived != null)
                 {
-                    PeerConnectionRequestEventArgs eventargs = new PeerConnectionRequestEventArgs(soket);
-                    eventargs.PeerType = ConnectType.WiFiDirect;
+                    SelnotraPeerConnectionRequestedEventArgs eventargs = new SelnotraPeerConnectionRequestedEventArgs(soket);
+                    eventargs.PeerType = SelnotraPeerType.WiFiDirect;
                     Logger.Log("Connect successful! Name=" + args.PeerInformation.DisplayName, LOGSEVERITY.ERROR);
                     PeerConnectionRequestReceived(this, eventargs);
 
@@ -95,7 +95,12 @@ namespace Evritra.ConnectSDK
 
         public void UnInitLocalSocket()
         {
-
+            if (_connectListener != null)
+            {
+                _connectListener.Dispose();
+                _connectListener = null;
+            }
+            PeerFinder.ConnectionRequested -= WifiDirectPeerFinder_ConnectionRequested;
         }
 
         private void StreamSocketListener_ConnectionReceived(StreamSocketListener sender, StreamSocketListenerConnectionReceivedEventArgs args)
@@ -105,8 +110,8 @@ namespace Evritra.ConnectSDK
                 if (this.PeerConnectionRequestReceived != null)
                 {
 
-                    PeerConnectionRequestEventArgs eventargs = new PeerConnectionRequestEventArgs(args.Socket);
-                    eventargs.PeerType = ConnectType.IPSubnet;
+                    SelnotraPeerConnectionRequestedEventArgs eventargs = new SelnotraPeerConnectionRequestedEventArgs(args.Socket);
+                    eventargs.PeerType = SelnotraPeerType.IPSubnet;
                     this.PeerConnectionRequestReceived(this, eventargs);
                 }
             }
@@ -117,7 +122,7 @@ namespace Evritra.ConnectSDK
 
         }
 
-        public event EventHandler<PeerConnectionRequestEventArgs> PeerConnectionRequestReceived;
+        public event EventHandler<SelnotraPeerConnectionRequestedEventArgs> PeerConnectionRequestReceived;
 
         /// <summary>
         ///  whether the device supports wifidirect or not

@@ -13,9 +13,9 @@ namespace Evritra.ConnectSDK
         private PnpObjectCollection _pnpSelnotraConnectDeviceCollectionObj = null;
         private String _selnotraConnectDeviceFilter = "System.Devices.ServiceId:=\"urn:microsoft-com:serviceId:SelnotraConnectService1.0\"";
         private String[] _selnotraConnectDeviceProperties = { "System.Devices.ServiceAddress", "System.Devices.ServiceId", "System.Devices.DeviceInstanceId", "System.Devices.ContainerId", "System.Devices.InterfaceClassGuid", "System.Devices.Connected" };
-        private List<SelnotraPeerInfo> _lnvpeerList = new List<SelnotraPeerInfo>();
+        private List<SelnotraPeerInformation> _lnvpeerList = new List<SelnotraPeerInformation>();
 
-        public event EventHandler<SearchDeviceArgs> SearchDeviceEventReceived;
+        public event EventHandler<DeviceReceivedEventArgs> SearchDeviceEventReceived;
 
         private void InitPeerList()
         {
@@ -59,7 +59,7 @@ namespace Evritra.ConnectSDK
                             bool bConnectState = (bool)pnpDeviceObj.Properties["System.Devices.Connected"];
                             if (!String.IsNullOrEmpty(strIpAddress) && strIpAddress != "127.0.0.1" && strIpAddress != "::1" && bConnectState)
                             {
-                                SelnotraPeerInfo peerInfo = new SelnotraPeerInfo();
+                                SelnotraPeerInformation peerInfo = new SelnotraPeerInformation();
                                 peerInfo.IPAddress = strIpAddress;
                                 peerInfo.Type = SelnotraPeerType.IPSubnet;
 
@@ -68,7 +68,7 @@ namespace Evritra.ConnectSDK
 
                                 if (!IsExistPeerList(peerInfo.Name) && SearchDeviceEventReceived != null)
                                 {
-                                    SearchDeviceEventReceived(this, new SearchDeviceArgs(peerInfo));
+                                    SearchDeviceEventReceived(this, new DeviceReceivedEventArgs(peerInfo));
                                 }
                                 _lnvpeerList.Add(peerInfo);
                             }
@@ -178,7 +178,7 @@ namespace Evritra.ConnectSDK
                                 string strDeviceName = (string)pnpDeviceObj.Properties["System.ItemNameDisplay"];
                                 if (!String.IsNullOrEmpty(strIpAddress) && strIpAddress != "127.0.0.1" && strIpAddress != "::1")
                                 {
-                                    SelnotraPeerInfo peerInfo = new SelnotraPeerInfo();
+                                    SelnotraPeerInformation peerInfo = new SelnotraPeerInformation();
                                     peerInfo.IPAddress = strIpAddress;
                                     peerInfo.Type = SelnotraPeerType.IPSubnet;
 
@@ -186,7 +186,7 @@ namespace Evritra.ConnectSDK
 
                                     if (!IsExistPeerList(peerInfo.Name) && SearchDeviceEventReceived != null)
                                     {
-                                        SearchDeviceEventReceived(this, new SearchDeviceArgs(peerInfo));
+                                        SearchDeviceEventReceived(this, new DeviceReceivedEventArgs(peerInfo));
                                     }
                                     _lnvpeerList.Add(peerInfo);
                                 }
@@ -201,7 +201,7 @@ namespace Evritra.ConnectSDK
             }
         }
 
-        public Windows.Foundation.IAsyncAction InitSearchTask(bool bEnableDiscoveryHost, SelnotraPort eAppPrimaryPort)
+        public Windows.Foundation.IAsyncAction InitSearchTask(bool bEnableDiscoveryHost, SelnotraConnectPort eAppPrimaryPort)
         {
             return Task.Run(async () =>
             {
@@ -234,9 +234,9 @@ namespace Evritra.ConnectSDK
                 }).AsAsyncAction();
         }
 
-        public Windows.Foundation.IAsyncOperation<IEnumerable<SelnotraPeerInfo>> GetPeerListAsync()
+        public Windows.Foundation.IAsyncOperation<IEnumerable<SelnotraPeerInformation>> GetPeerListAsync()
         {
-            return Task.Run<IEnumerable<SelnotraPeerInfo>>(() =>
+            return Task.Run<IEnumerable<SelnotraPeerInformation>>(() =>
             {
                 return _lnvpeerList;
             }).AsAsyncOperation();

@@ -1,5 +1,4 @@
 using Evritra.SDKCommon;
-using Evritra.SDKCommon.Helper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,16 +6,15 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Networking.Proximity;
-using Windows.UI.Popups;
 
 namespace Evritra.ConnectSDK
 {
     class WifiDirectSearch : ISearch, IDisposable
     {
         private static WifiDirectSearch instance = new WifiDirectSearch();
-        List<Peer> peerList = new List<Peer>();
+        List<SelnotraPeerInformation> peerList = new List<SelnotraPeerInformation>();
 
-        public event EventHandler<SearchEventArgs> SearchDeviceEventReceived;
+        public event EventHandler<DeviceReceivedEventArgs> SearchDeviceEventReceived;
 
         /// <summary>
         /// private constructor,avoid create instance
@@ -37,7 +35,7 @@ namespace Evritra.ConnectSDK
         /// <summary>
         /// Init Search Device Platform
         /// </summary>
-        public IAsyncAction InitSearchTask(bool bEnableDiscoveryHost, ConnectDevicePort ePort)
+        public IAsyncAction InitSearchTask(bool bEnableDiscoveryHost, SelnotraConnectPort ePort)
         {
             return Task.Run(() =>
             {
@@ -101,13 +99,13 @@ namespace Evritra.ConnectSDK
                                 foreach (PeerInformation peer in peerList)
                                 {
                                     //Add in UI list
-                                    Peer PhonePeer = new Peer();
-                                    PhonePeer.Type = TYPE.WiFiDirect;
+                                    SelnotraPeerInformation PhonePeer = new SelnotraPeerInformation();
+                                    PhonePeer.Type = SelnotraPeerType.WiFiDirect;
                                     PhonePeer.PlatformInformation = new PlatformInformation(peer.DisplayName.Substring(0, 128), peer.DisplayName.Substring(128));
 
                                     if (!IsExistPeerList(PhonePeer.Name) && SearchDeviceEventReceived != null)
                                     {
-                                        SearchDeviceEventReceived.Invoke(this, new SearchEventArgs(PhonePeer));
+                                        SearchDeviceEventReceived.Invoke(this, new DeviceReceivedEventArgs(PhonePeer));
                                         Logger.Log("Add WifiDirect device to UI, Name=" + PhonePeer.Name);
                                         this.peerList.Add(PhonePeer);
                                     }
@@ -139,9 +137,9 @@ namespace Evritra.ConnectSDK
         /// <summary>
         /// Get current found wifidirect peer.
         /// </summary>
-        public IAsyncOperation<IEnumerable<Peer>> GetPeerListAsync()
+        public IAsyncOperation<IEnumerable<SelnotraPeerInformation>> GetPeerListAsync()
         {
-            return Task.Run<IEnumerable<Peer>>(() =>
+            return Task.Run<IEnumerable<SelnotraPeerInformation>>(() =>
             {
                 return peerList;
             }).AsAsyncOperation();
@@ -162,7 +160,7 @@ namespace Evritra.ConnectSDK
         /// <returns>true means exist,false means not</returns>
         private bool IsExistPeerList(string peerName)
         {
-            foreach (Peer Peer in peerList)
+            foreach (SelnotraPeerInformation Peer in peerList)
             {
                 if (string.Compare(peerName, Peer.Name, StringComparison.OrdinalIgnoreCase) == 0)
                 {

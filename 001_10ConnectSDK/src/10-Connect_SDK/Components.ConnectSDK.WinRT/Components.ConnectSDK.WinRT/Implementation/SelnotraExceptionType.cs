@@ -6,6 +6,8 @@ namespace Evritra.ConnectSDK
 
         NetworkException,
 
-        Reserved = 0x02
+        LocalIOException,
+
+        Reserved = 0x03
     }
 }

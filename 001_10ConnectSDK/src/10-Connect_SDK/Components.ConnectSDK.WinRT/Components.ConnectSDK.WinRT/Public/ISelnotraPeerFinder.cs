@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Net.Sockets;
-using System.Threading.Tasks;
+using Windows.Foundation;
+using Windows.Networking.Sockets;
 
 namespace Evritra.ConnectSDK
 {
@@ -45,11 +45,11 @@ namespace Evritra.ConnectSDK
 
         void FindSelnotraPeersAsync();
 
-        Task<IEnumerable<SelnotraPeerInformation>> GetSelnotraPeersListAsync();
+        IAsyncOperation<IEnumerable<SelnotraPeerInformation>> GetSelnotraPeersListAsync();
 
         void CancelFindSelnotraPeersAsync();
 
-        Task<Socket> ConnectSelnotraPeerAsync(SelnotraPeerInformation oPeerInfo);
+        IAsyncOperation<StreamSocket> ConnectSelnotraPeerAsync(SelnotraPeerInformation oPeerInfo);
 
         void CancelConnectSelnotraPeer(SelnotraPeerInformation oPeerInfo);
 
@@ -60,6 +60,8 @@ namespace Evritra.ConnectSDK
         void DisconnectSelnotraPeer(SelnotraPeerInformation oPeerInfo);
 
         void PublishConnectionInfoByNFC();
+
+        void UnpublishConnectionInfoByNFC();
 
         event EventHandler<object> NFCExchangeInfoPublished;
 

@@ -43,7 +43,7 @@ namespace Evritra.ConnectSDK.Transfer
         /// <summary>
         /// Notify the heart beat exception
         /// </summary>
-        internal event EventHandler<ConnectMobileException> HeartBeatExceptionHappened;
+        internal event EventHandler<SelnotraPeerSocketExceptionEventArgs> HeartBeatExceptionHappened;
         /// <summary>
         /// notify process packet to send heart beat
         /// </summary>
@@ -58,9 +58,9 @@ namespace Evritra.ConnectSDK.Transfer
         /// notify process manager heart beat exception happened
         /// </summary>
         /// <param name="args"></param>
-        private void OnHeartBeatExceptionHappened(object sender, ConnectMobileException args)
+        private void OnHeartBeatExceptionHappened(object sender, SelnotraPeerSocketExceptionEventArgs args)
         {
-            EventHandler<ConnectMobileException> handler = this.HeartBeatExceptionHappened;
+            EventHandler<SelnotraPeerSocketExceptionEventArgs> handler = this.HeartBeatExceptionHappened;
             if (handler != null)
                 handler(sender, args);
         }
@@ -166,7 +166,7 @@ namespace Evritra.ConnectSDK.Transfer
                         TimeSpan span = DateTime.Now - LastHeartBeatComing;
                         if (span.TotalSeconds > 30)
                         {
-                            OnHeartBeatExceptionHappened(this, new ConnectMobileException(ExceptionType.NetworkException)
+                            OnHeartBeatExceptionHappened(this, new SelnotraPeerSocketExceptionEventArgs(SocketExceptionType.NetworkException)
                             { Message = "heart beat" });
                             if (null != token && !token.IsCancellationRequested)
                             {

@@ -1,17 +1,17 @@
 using Evritra.SDKCommon;
-using System.Net.Sockets;
-using System.Threading.Tasks;
+using Windows.Foundation;
+using Windows.Networking.Sockets;
 
 namespace Evritra.ConnectSDK
 {
     interface IConnect
     {
-        Task<Socket> Connect(SelnotraPeerInformation peerInfo);
+        IAsyncOperation<StreamSocket> Connect(SelnotraPeerInformation peerInfo);
 
         void CancelConnect(SelnotraPeerInformation peerInfo);
 
         bool DisConnect(SelnotraPeerInformation peerInfo);
 
-        Task<Socket> ReConnect(SelnotraPeerInformation peerInfo);
+        IAsyncOperation<StreamSocket> ReConnect(SelnotraPeerInformation peerInfo);
     }
 }

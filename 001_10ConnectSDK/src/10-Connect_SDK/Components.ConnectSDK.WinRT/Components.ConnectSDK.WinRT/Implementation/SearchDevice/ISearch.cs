@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
+using Windows.Foundation;
 
 namespace Evritra.ConnectSDK
 {
     public interface ISearch : IDisposable
     {
-        Task InitSearchTask(bool bEnableDiscoveryHost, SelnotraConnectPort eAppPrimaryPort);
+        IAsyncAction InitSearchTask(bool bEnableDiscoveryHost, SelnotraConnectPort eAppPrimaryPort);
 
-        Task SearchDevice();
+        IAsyncAction SearchDevice();
 
-		Task<IEnumerable<SelnotraPeerInformation>> GetPeerListAsync();
+		IAsyncOperation<IEnumerable<SelnotraPeerInformation>> GetPeerListAsync();
 
         event EventHandler<DeviceReceivedEventArgs> SearchDeviceEventReceived;
     }

@@ -142,7 +142,7 @@ namespace Evritra.ConnectSDK.Trigger
 
             int nLengthWithotHeaderBytr = _HostNameByteCount + _IPStringByteCount + _MaskStringByteCount + _GatewayStringByteCount + sizeof(Int32) + sizeof(Int32) + sizeof(Int32) + sizeof(Int32) + sizeof(SelnotraPeerType);
 
-            Header = Packet.CreateHeader(nLengthWithotHeaderBytr, ProtocolType.CommandControl, PacketType.Trigger);
+            Header = Packet.CreateHeader(nLengthWithotHeaderBytr, ProtocolType.CommandControl, PacketType.Trigger, 0);
         }
 
         private byte[] __Encode()

@@ -1,9 +1,0 @@
-namespace Evritra.ConnectSDK
-{
-    /// <summary>
-    /// To provide peer information.
-    /// </summary>
-    public sealed class SelnotraPeerInformation
-    {
-    }
-}
