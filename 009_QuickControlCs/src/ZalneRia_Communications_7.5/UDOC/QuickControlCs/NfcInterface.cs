@@ -70,7 +70,7 @@ namespace QuickControlCs
         public static int Initialize()
         {
             mNfclibReceive = new NFC.DataReceivedCallbackHandler(ReceiveCallback);
-            GetNfcLib.SubscribeForData(NFC.AppID.QuickControlApp, mNfclibReceive);
+            GetNfcLib.SubscribeForData(NFC.AppID.QuickControl, mNfclibReceive);
 
             mNfclibPublish = new NFC.PublishDataCallbackHandler(PublishCallback);
             GetNfcLib.RegisterPublishDataCallback(mNfclibPublish);
@@ -103,7 +103,7 @@ namespace QuickControlCs
                 GetNfcLib.CancelPublishData(id);
             }
             long publishId = 0;
-            GetNfcLib.PublishData(NFC.AppID.QuickControlApp, NFC.PublishTo.ANDROID, data, len, out publishId, 60);
+            GetNfcLib.PublishData(NFC.AppID.QuickControl, NFC.PublishTo.NfcDevice, data, len, out publishId, 60);
             mPublishList.Add(publishId);           
         }
 
@@ -114,7 +114,7 @@ namespace QuickControlCs
                 GetNfcLib.CancelPublishData(id);
             }
             long publishId = 0;
-            GetNfcLib.PublishData(NFC.AppID.QuickControlApp, NFC.PublishTo.ANDROID, mDataToPublish.data, mDataToPublish.len, out publishId, 60);
+            GetNfcLib.PublishData(NFC.AppID.QuickControl, NFC.PublishTo.NfcDevice, mDataToPublish.data, mDataToPublish.len, out publishId, 60);
             mPublishList.Add(publishId);
 
         }
@@ -128,7 +128,7 @@ namespace QuickControlCs
                 { return; }
                 mIsReceiving = true;
             }
-            if (appId != NFC.AppID.QuickControlApp)
+            if (appId != NFC.AppID.QuickControl)
             { return; }
 
             Action action = () =>
@@ -162,7 +162,7 @@ namespace QuickControlCs
         {
             if (mNfcLib != null)
             {
-                mNfcLib.UnSubscribeForData(NFC.AppID.QuickControlApp);
+                mNfcLib.UnSubscribeForData(NFC.AppID.QuickControl);
             }
         }
 	}
