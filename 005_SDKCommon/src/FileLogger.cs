@@ -38,7 +38,7 @@ namespace Evritra.SDKCommon
         private FileLogger()
         {
             _LogFileName = GetFileName();
-            ThreadPool.RunAsync(WriteFileAsync);
+            Windows.System.Threading.ThreadPool.RunAsync(WriteFileAsync);
         }
 
         public void LogAsync(string message, LogSeverity eSeverity = LogSeverity.Information)

@@ -132,7 +132,7 @@ namespace Evritra.SDKCommon
         /// <param name="iLength">The received data length.</param>
         /// <param name="iStartIndex">The StartIndex of the PlatformInformation in the array.</param>
         /// <returns>A PlatformInformation object according to the byte array. Return null if invalid par.</returns>
-        public static PlatformInformation Parse(Windows.Foundation.Collections.IVector<byte> arrByte, int iLength, int iStartIndex)
+        public static PlatformInformation Parse(System.Collections.Generic.IList<byte> arrByte, int iLength, int iStartIndex)
         {
 
             if (arrByte == null || iLength < PlatformInformationFixedPartByteCount || (iStartIndex + iLength) > arrByte.Count)
@@ -156,7 +156,7 @@ namespace Evritra.SDKCommon
         /// </summary>
         /// <param name="arrByte">Whole byte array of a PlatformInformation.</param>
         /// <returns>A PlatformInformation object according to the byte array. Return null if invalid par.</returns>
-        public static PlatformInformation Parse(Windows.Foundation.Collections.IVector<byte> arrByte)
+        public static PlatformInformation Parse(System.Collections.Generic.IList<byte> arrByte)
         {
             if (arrByte == null)
             {
