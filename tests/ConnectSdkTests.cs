@@ -46,7 +46,7 @@ namespace Evritra.Tests
         }
 
         [Fact]
-        public void FindPeersReportsAnAnsweringPeerOnceUntilCancelled()
+        public async Task FindPeersReportsAnAnsweringPeerOnceUntilCancelled()
         {
             StartAndWait(QuickControl);
             var found = new List<SelnotraPeerInformation>();
@@ -74,7 +74,7 @@ namespace Evritra.Tests
                     Assert.Equal("127.0.0.2", peerInfo.IPAddress);
                     Assert.Equal("peer-a-uid".PadRight(128), peerInfo.UID);
                     Assert.Equal("PEER-A", peerInfo.Name);
-                    Assert.Single(Finder.GetSelnotraPeersListAsync().GetAwaiter().GetResult(), p => p.IPAddress == "127.0.0.2");
+                    Assert.Single(await Finder.GetSelnotraPeersListAsync(), p => p.IPAddress == "127.0.0.2");
 
                     Finder.CancelFindSelnotraPeersAsync();
                     Assert.True(WaitFor(() => !Finder.IsBackgroundUpdatePeerListEnabled));
@@ -379,7 +379,7 @@ namespace Evritra.Tests
         }
 
         [Fact]
-        public void SupportedPeerTypesAndTheStandInSearches()
+        public async Task SupportedPeerTypesAndTheStandInSearches()
         {
             Assert.Equal(SelnotraPeerType.IPSubnet | SelnotraPeerType.NFC, Finder.SupportedPeerTypes);
 
@@ -389,7 +389,7 @@ namespace Evritra.Tests
             {
                 Finder.FindSelnotraPeersAsync();
                 Thread.Sleep(1500);
-                Assert.Empty(Finder.GetSelnotraPeersListAsync().GetAwaiter().GetResult());
+                Assert.Empty(await Finder.GetSelnotraPeersListAsync());
             }
             finally
             {

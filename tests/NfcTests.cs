@@ -82,7 +82,7 @@ namespace Evritra.Tests
             Assert.Equal(WinRT.ERROR_SUCCESS, nfc.CancelPublishData(cancelled));
 
             Assert.True(WaitFor(() => { lock (callbacks) return callbacks.Count > 0; }, 5000));
-            Assert.Empty(Radio.TapWriteableTag(1024).Where(sent => sent.SequenceEqual(Ndef("application/vnd.evritra.quickdisplay", data))));
+            Assert.DoesNotContain(Ndef("application/vnd.evritra.quickdisplay", data), Radio.TapWriteableTag(1024), new ByteArrayComparer());
             System.Threading.Thread.Sleep(1500);
             Assert.Equal(new[] { Tuple.Create(timedOut, WinRT.CALLBACK_PUBLISH_TIME_OUT) }, callbacks);
         }

@@ -14,7 +14,8 @@ namespace Evritra.Tests
     /// <summary>Points the product's settings at this machine before any test runs.</summary>
     static class TestEnvironment
     {
-        public static readonly string Public = Path.Combine(Path.GetTempPath(), "evritra-tests-" + Guid.NewGuid().ToString("N"));
+        // %PUBLIC%, one folder down, so that what the code builds from it ("<public>\Evritra\...") stays in this run's folder.
+        public static readonly string Public = Path.Combine(Path.GetTempPath(), "evritra-tests-" + Guid.NewGuid().ToString("N"), "public");
 
         [ModuleInitializer]
         internal static void Init()
