@@ -37,11 +37,9 @@ namespace Windows.Devices.Enumeration.Pnp
 {
     public enum PnpObjectType
     {
-        Unknown = 0,
         DeviceInterface = 1,
         DeviceContainer = 2,
-        Device = 3,
-        DeviceInterfaceClass = 4
+        Device = 3
     }
 
     public sealed class PnpObject

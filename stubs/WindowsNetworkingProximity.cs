@@ -119,8 +119,7 @@ namespace Windows.Networking.Proximity
     public enum PeerDiscoveryTypes : uint
     {
         None = 0,
-        Browse = 1,
-        Triggered = 2
+        Browse = 1
     }
 
     public enum TriggeredConnectState

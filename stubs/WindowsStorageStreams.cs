@@ -13,7 +13,6 @@ namespace Windows.Storage.Streams
 {
     public interface IBuffer
     {
-        uint Capacity { get; }
         uint Length { get; set; }
     }
 
@@ -27,8 +26,6 @@ namespace Windows.Storage.Streams
         }
 
         internal byte[] Data { get; }
-
-        public uint Capacity => (uint)Data.Length;
 
         public uint Length { get; set; }
 
@@ -49,15 +46,13 @@ namespace Windows.Storage.Streams
     public enum UnicodeEncoding
     {
         Utf8 = 0,
-        Utf16LE = 1,
-        Utf16BE = 2
+        Utf16LE = 1
     }
 
     public enum InputStreamOptions
     {
         None = 0,
-        Partial = 1,
-        ReadAhead = 2
+        Partial = 1
     }
 
     public interface IInputStream : IDisposable
@@ -201,8 +196,7 @@ namespace Windows.Storage.Streams
 
         public uint WriteString(string value)
         {
-            var encoding = UnicodeEncoding == UnicodeEncoding.Utf8 ? Encoding.UTF8 : UnicodeEncoding == UnicodeEncoding.Utf16LE ? Encoding.Unicode : Encoding.BigEndianUnicode;
-            var bytes = encoding.GetBytes(value);
+            var bytes = (UnicodeEncoding == UnicodeEncoding.Utf8 ? Encoding.UTF8 : Encoding.Unicode).GetBytes(value);
             WriteBytes(bytes);
             return (uint)bytes.Length;
         }

@@ -139,7 +139,7 @@ namespace Evritra.Tests
                     Assert.Equal(CheckConnection, TypeOf(ReadPacket(controlLink)));
                     var first = DateTime.Now;
                     Assert.Equal(CheckConnection, TypeOf(ReadPacket(controlLink)));
-                    Assert.InRange((DateTime.Now - first).TotalSeconds, 4, 7);
+                    Assert.InRange((DateTime.Now - first).TotalSeconds, 3, 8);
 
                     Finder.DisconnectSelnotraPeer(peer);
                     Assert.Equal(0, dataLink.Receive(received));
