@@ -117,46 +117,8 @@ namespace Evritra.Tests
             }
         }
 
-        [Fact]
-        public async Task ConnectOpensDataAndControlLinksWithHeartBeatsAndDisconnectClosesBoth()
-        {
-            UseAppPort(QuickDisplay);
-            var data = Listen(QuickDisplay);
-            var control = Listen(QuickDisplay - 1);
-            try
-            {
-                var peer = Peer();
-                var socket = await Finder.ConnectSelnotraPeerAsync(peer);
-                using (var dataLink = data.AcceptSocket())
-                using (var controlLink = control.AcceptSocket())
-                {
-                    Assert.Same(socket, peer.Socket);
-                    socket.Send(Encoding.UTF8.GetBytes("over the data link"));
-                    var received = new byte[18];
-                    Assert.Equal(18, dataLink.Receive(received));
-                    Assert.Equal("over the data link", Encoding.UTF8.GetString(received));
-
-                    Assert.Equal(CheckConnection, TypeOf(ReadPacket(controlLink)));
-                    var first = DateTime.Now;
-                    Assert.Equal(CheckConnection, TypeOf(ReadPacket(controlLink)));
-                    Assert.InRange((DateTime.Now - first).TotalSeconds, 3, 8);
-
-                    Finder.DisconnectSelnotraPeer(peer);
-                    Assert.Equal(0, dataLink.Receive(received));
-                    while (ReadPacket(controlLink) != null)
-                    {
-                    }
-                }
-            }
-            finally
-            {
-                data.Stop();
-                control.Stop();
-            }
-        }
-
-        [Fact]
-        public async Task APeerAnsweringHeartBeatsKeepsTheControlLink()
+        /// <summary>Connects to a hand-made peer on the QuickDisplay port and hands the test its data and control links.</summary>
+        static async Task WithConnectedPeer(Action<SelnotraPeerInformation, Socket, Socket> test)
         {
             UseAppPort(QuickDisplay);
             var data = Listen(QuickDisplay);
@@ -164,25 +126,11 @@ namespace Evritra.Tests
             var peer = Peer();
             try
             {
-                await Finder.ConnectSelnotraPeerAsync(peer);
-                using (data.AcceptSocket())
+                var socket = await Finder.ConnectSelnotraPeerAsync(peer);
+                Assert.Same(socket, peer.Socket);
+                using (var dataLink = data.AcceptSocket())
                 using (var controlLink = control.AcceptSocket())
-                {
-                    var lastHeartBeat = DateTime.MinValue;
-                    var answering = Task.Run(() =>
-                    {
-                        while (ReadPacket(controlLink) != null)
-                        {
-                            lastHeartBeat = DateTime.Now;
-                            controlLink.Send(Packet(CheckConnection, 0));
-                        }
-                    });
-
-                    Thread.Sleep(36000);
-
-                    Assert.False(answering.IsCompleted);
-                    Assert.InRange((DateTime.Now - lastHeartBeat).TotalSeconds, 0, 6);
-                }
+                    test(peer, dataLink, controlLink);
             }
             finally
             {
@@ -193,36 +141,63 @@ namespace Evritra.Tests
         }
 
         [Fact]
-        public async Task APeerClosingTheControlLinkRaisesASocketException()
+        public Task ConnectOpensDataAndControlLinksWithHeartBeatsAndDisconnectClosesBoth() => WithConnectedPeer((peer, dataLink, controlLink) =>
         {
-            UseAppPort(QuickDisplay);
-            var data = Listen(QuickDisplay);
-            var control = Listen(QuickDisplay - 1);
-            var peer = Peer();
+            peer.Socket.Send(Encoding.UTF8.GetBytes("over the data link"));
+            var received = new byte[18];
+            Assert.Equal(18, dataLink.Receive(received));
+            Assert.Equal("over the data link", Encoding.UTF8.GetString(received));
+
+            Assert.Equal(CheckConnection, TypeOf(ReadPacket(controlLink)));
+            var first = DateTime.Now;
+            Assert.Equal(CheckConnection, TypeOf(ReadPacket(controlLink)));
+            Assert.InRange((DateTime.Now - first).TotalSeconds, 3, 8);
+
+            Finder.DisconnectSelnotraPeer(peer);
+            Assert.Equal(0, dataLink.Receive(received));
+            while (ReadPacket(controlLink) != null)
+            {
+            }
+        });
+
+        [Fact]
+        public Task APeerAnsweringHeartBeatsKeepsTheControlLink() => WithConnectedPeer((peer, dataLink, controlLink) =>
+        {
+            var lastHeartBeat = DateTime.MinValue;
+            var answering = Task.Run(() =>
+            {
+                while (ReadPacket(controlLink) != null)
+                {
+                    lastHeartBeat = DateTime.Now;
+                    controlLink.Send(Packet(CheckConnection, 0));
+                }
+            });
+
+            Thread.Sleep(36000);
+
+            Assert.False(answering.IsCompleted);
+            Assert.InRange((DateTime.Now - lastHeartBeat).TotalSeconds, 0, 6);
+        });
+
+        [Fact]
+        public Task APeerClosingTheControlLinkRaisesASocketException() => WithConnectedPeer((peer, dataLink, controlLink) =>
+        {
             var raised = new List<SelnotraPeerSocketExceptionEventArgs>();
             EventHandler<SelnotraPeerSocketExceptionEventArgs> onException = (sender, e) => { lock (raised) raised.Add(e); };
+            ReadPacket(controlLink);
+            Finder.SelnotraPeerSocketException += onException;
             try
             {
-                await Finder.ConnectSelnotraPeerAsync(peer);
-                using (data.AcceptSocket())
-                using (var controlLink = control.AcceptSocket())
-                {
-                    ReadPacket(controlLink);
-                    Finder.SelnotraPeerSocketException += onException;
-                    controlLink.Close();
+                controlLink.Close();
 
-                    Assert.True(WaitFor(() => { lock (raised) return raised.Count > 0; }, 2000));
-                    Assert.Contains(raised[0].ExceptionType, new[] { SocketExceptionType.NetworkException, SocketExceptionType.LocalIOException });
-                }
+                Assert.True(WaitFor(() => { lock (raised) return raised.Count > 0; }, 2000));
+                Assert.Contains(raised[0].ExceptionType, new[] { SocketExceptionType.NetworkException, SocketExceptionType.LocalIOException });
             }
             finally
             {
                 Finder.SelnotraPeerSocketException -= onException;
-                Finder.DisconnectSelnotraPeer(peer);
-                data.Stop();
-                control.Stop();
             }
-        }
+        });
 
         [Fact]
         public async Task ConnectWhereNobodyListensGivesNoSocketAndCancelClosesTheSocket()
