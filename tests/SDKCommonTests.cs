@@ -12,15 +12,7 @@ namespace Evritra.Tests
         // The folder as 011's FileLogger and Logger build it from %PUBLIC%.
         static string LogFolder => new DirectoryInfo(Environment.GetEnvironmentVariable("public") + "\\Evritra\\EvritraConnect\\").FullName;
 
-        static string ReadLog()
-        {
-            try
-            {
-                using (var stream = new FileStream(LogFolder + string.Format("SDKLog_{0}.txt", DateTime.Now.ToString("yy_MM_dd")), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                    return new StreamReader(stream).ReadToEnd();
-            }
-            catch (IOException) { return string.Empty; }
-        }
+        static string ReadLog() => ReadShared(LogFolder + string.Format("SDKLog_{0}.txt", DateTime.Now.ToString("yy_MM_dd")));
 
         [Fact]
         public void LoggerWritesErrorsAlwaysAndInformationOnlyWhenTheFlagFileExists()

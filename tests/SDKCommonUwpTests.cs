@@ -103,17 +103,8 @@ namespace Evritra.Tests
             Logger2.Log("error " + id, LogSeverity.Error);
 
             var file = Path.Combine(ApplicationData.Current.LocalFolder.Path, "Logs", string.Format("SDKLog_{0}.txt", DateTime.Now.ToString("yy_MM_dd")));
-            Func<string> read = () =>
-            {
-                try
-                {
-                    using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                        return new StreamReader(stream).ReadToEnd();
-                }
-                catch (IOException) { return string.Empty; }
-            };
-            Assert.True(WaitFor(() => read().Contains("error " + id)));
-            Assert.Contains("Information | info " + id, read());
+            Assert.True(WaitFor(() => ReadShared(file).Contains("error " + id)));
+            Assert.Contains("Information | info " + id, ReadShared(file));
         }
 
         [Fact]

@@ -25,6 +25,17 @@ namespace Evritra.Tests
             Environment.SetEnvironmentVariable("EVRITRA_BROADCAST_ADDRESS", "127.0.0.2");
         }
 
+        /// <summary>What a log file holds so far (empty while it is missing), read beside the logger that writes it.</summary>
+        public static string ReadShared(string path)
+        {
+            try
+            {
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    return new StreamReader(stream).ReadToEnd();
+            }
+            catch (IOException) { return string.Empty; }
+        }
+
         /// <summary>Waits until the condition holds, or the time is up.</summary>
         public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
         {
