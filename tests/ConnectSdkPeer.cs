@@ -35,6 +35,14 @@ namespace Evritra.Tests
         /// <summary>A host disposes the SDK once, at its exit: the factory then hands out a new finder to the next test.</summary>
         public static void ForgetFinder() => typeof(SelnotraPeerFinderFactory).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
+        /// <summary>Ends the host's finder as a host does, so that the next one is started by this test alone.</summary>
+        public static void NewFinder()
+        {
+            Finder.StopSelnotraPeerDiscovery();
+            Finder.Dispose();
+            ForgetFinder();
+        }
+
         public static byte[] Packet(ushort type, uint appPort, PlatformInformation info = null)
         {
             var body = info == null ? new byte[0] : PlatformInformationPacketHelper.GetBytes(info);
@@ -62,11 +70,11 @@ namespace Evritra.Tests
             return udp;
         }
 
-        public static TcpListener Listen(int port)
+        public static TcpListener Listen(int port, int backlog = int.MaxValue)
         {
             var listener = new TcpListener(PeerAddress, port);
             listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
+            listener.Start(backlog);
             return listener;
         }
 
@@ -84,6 +92,11 @@ namespace Evritra.Tests
         public static bool IsBound(int port, bool udp = false) =>
             File.ReadAllLines(udp ? "/proc/net/udp" : "/proc/net/tcp").Skip(1).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 .Any(f => Convert.ToInt32(f[1].Split(':')[1], 16) == port && (udp || f[3] == "0A"));
+
+        /// <summary>Whether a TCP connect to the port here is still waiting for its answer (SYN_SENT), read off /proc/net.</summary>
+        public static bool IsConnecting(int port) =>
+            File.ReadAllLines("/proc/net/tcp").Skip(1).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Any(f => Convert.ToInt32(f[2].Split(':')[1], 16) == port && f[3] == "02");
 
         /// <summary>(Re)starts discovery on the port: a host starts it on one port, so it is stopped first.</summary>
         public static void StartAndWait(int port)

@@ -180,24 +180,30 @@ namespace Evritra.Tests
         });
 
         [Fact]
-        public Task APeerClosingTheControlLinkRaisesASocketException() => WithConnectedPeer((peer, dataLink, controlLink) =>
+        public Task APeerClosingTheControlLinkRaisesOneSocketException()
         {
-            var raised = new List<SelnotraPeerSocketExceptionEventArgs>();
-            EventHandler<SelnotraPeerSocketExceptionEventArgs> onException = (sender, e) => { lock (raised) raised.Add(e); };
-            ReadPacket(controlLink);
-            Finder.SelnotraPeerSocketException += onException;
-            try
+            NewFinder();
+            return WithConnectedPeer((peer, dataLink, controlLink) =>
             {
-                controlLink.Close();
+                var raised = new List<SelnotraPeerSocketExceptionEventArgs>();
+                EventHandler<SelnotraPeerSocketExceptionEventArgs> onException = (sender, e) => { lock (raised) raised.Add(e); };
+                ReadPacket(controlLink);
+                Finder.SelnotraPeerSocketException += onException;
+                try
+                {
+                    controlLink.Close();
 
-                Assert.True(WaitFor(() => { lock (raised) return raised.Count > 0; }, 2000));
-                Assert.Contains(raised[0].ExceptionType, new[] { SocketExceptionType.NetworkException, SocketExceptionType.LocalIOException });
-            }
-            finally
-            {
-                Finder.SelnotraPeerSocketException -= onException;
-            }
-        });
+                    Assert.True(WaitFor(() => { lock (raised) return raised.Count > 0; }, 2000));
+                    Thread.Sleep(1000);
+                    lock (raised)
+                        Assert.Contains(Assert.Single(raised).ExceptionType, new[] { SocketExceptionType.NetworkException, SocketExceptionType.LocalIOException });
+                }
+                finally
+                {
+                    Finder.SelnotraPeerSocketException -= onException;
+                }
+            });
+        }
 
         [Fact]
         public async Task ConnectWhereNobodyListensGivesNoSocketAndCancelClosesTheSocket()
@@ -220,6 +226,32 @@ namespace Evritra.Tests
             finally
             {
                 Finder.DisconnectSelnotraPeer(peer);
+                data.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task ACancelDuringAConnectGivesNoSocket()
+        {
+            UseAppPort(QuickDisplay);
+            // A backlog of 0 holds one waiting connection: while it waits, the peer drops the SDK's SYN, so its connect hangs.
+            var data = Listen(QuickDisplay, 0);
+            var waiting = new TcpClient();
+            waiting.Connect(PeerAddress, QuickDisplay);
+            var peer = Peer();
+            try
+            {
+                var connecting = Task.Run(async () => await Finder.ConnectSelnotraPeerAsync(peer));
+                Assert.True(WaitFor(() => IsConnecting(QuickDisplay)));
+                Finder.CancelConnectSelnotraPeer(peer);
+                data.AcceptSocket().Dispose();
+
+                Assert.Null(await connecting);
+            }
+            finally
+            {
+                Finder.DisconnectSelnotraPeer(peer);
+                waiting.Close();
                 data.Stop();
             }
         }
@@ -376,9 +408,7 @@ namespace Evritra.Tests
         [Fact]
         public void DisposeReleasesTheSockets()
         {
-            Finder.StopSelnotraPeerDiscovery();
-            Finder.Dispose();
-            ForgetFinder();
+            NewFinder();
             try
             {
                 StartAndWait(QuickCast);

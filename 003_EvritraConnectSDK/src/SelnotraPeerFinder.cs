@@ -229,7 +229,6 @@ namespace Evritra.ConnectSDK
                             _socket = await ConnectFactory.GetConnectionInstance().CreateConnection(SelnotraPeerType.IPSubnet).Connect(oPeerInfo);
                             oPeerInfo.Type = SelnotraPeerType.IPSubnet;
                             oPeerInfo.Socket = _socket;
-                            controlCommander.SocketException += PeerFinder_SocketException;
                             this.controlCommander.CreateConnection(oPeerInfo.IPAddress, (int)this.eAppPort - 1);
                         }
                         catch (Exception ex)

@@ -16,6 +16,7 @@ namespace Evritra.ConnectSDK
         {
             return Task.Run<StreamSocket>(new Func<Task<StreamSocket>>(async () =>
             {
+                Cancel = false;
                 StreamSocket socket = null;
                 try
                 {

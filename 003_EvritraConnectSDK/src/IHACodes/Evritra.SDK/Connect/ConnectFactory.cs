@@ -30,7 +30,7 @@ namespace Evritra.ConnectSDK
                 case SelnotraPeerType.IPSubnet:
                     if (IPSubnetConnect == null)
                     {
-                        return new IPSubnetConnect();
+                        IPSubnetConnect = new IPSubnetConnect();
                     }
                     return IPSubnetConnect;
                 case SelnotraPeerType.WiFiDirect:
@@ -38,7 +38,7 @@ namespace Evritra.ConnectSDK
                     {
                         if (WiFiDirectConnect == null)
                         {
-                            return new WiFiDirectConnect();
+                            WiFiDirectConnect = new WiFiDirectConnect();
                         }
                         return WiFiDirectConnect;
                     }
