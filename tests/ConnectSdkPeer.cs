@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -90,13 +91,15 @@ namespace Evritra.Tests
 
         /// <summary>Whether something listens on the TCP port (or, for UDP, is bound to it) here, read off /proc/net.</summary>
         public static bool IsBound(int port, bool udp = false) =>
-            File.ReadAllLines(udp ? "/proc/net/udp" : "/proc/net/tcp").Skip(1).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
-                .Any(f => Convert.ToInt32(f[1].Split(':')[1], 16) == port && (udp || f[3] == "0A"));
+            Sockets(udp ? "/proc/net/udp" : "/proc/net/tcp").Any(f => Port(f[1]) == port && (udp || f[3] == "0A"));
 
         /// <summary>Whether a TCP connect to the port here is still waiting for its answer (SYN_SENT), read off /proc/net.</summary>
-        public static bool IsConnecting(int port) =>
-            File.ReadAllLines("/proc/net/tcp").Skip(1).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
-                .Any(f => Convert.ToInt32(f[2].Split(':')[1], 16) == port && f[3] == "02");
+        public static bool IsConnecting(int port) => Sockets("/proc/net/tcp").Any(f => Port(f[2]) == port && f[3] == "02");
+
+        static IEnumerable<string[]> Sockets(string table) =>
+            File.ReadAllLines(table).Skip(1).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+
+        static int Port(string address) => Convert.ToInt32(address.Split(':')[1], 16);
 
         /// <summary>(Re)starts discovery on the port: a host starts it on one port, so it is stopped first.</summary>
         public static void StartAndWait(int port)
