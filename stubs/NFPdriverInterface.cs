@@ -1,5 +1,6 @@
 // Stand-in for NFPdriverInterface, the NFC driver interface of the NFC dispatcher service (006): one simulated
-// radio, always present. ProximityDevice.Tap is its only input: a peer device touching it with an NDEF message.
+// radio. Its inputs: ProximityDevice.Tap, a peer device touching it with an NDEF message, and
+// NfcDeviceNotify.Notify, the driver reporting the radio removed or attached again.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,9 +60,17 @@ namespace NFPdriverInterface
 
     public sealed class NfcDeviceNotify
     {
-        /// <summary>The simulated radio never comes or goes, so the handler is never called.</summary>
+        static event NfcDeviceEventHandler Handlers;
+
         public void RegisterNfcDeviceNotification(NfcDeviceEventHandler handler)
         {
+            Handlers += handler;
+        }
+
+        /// <summary>The radio is removed (false) or attached again (true): every registered handler hears it.</summary>
+        public static void Notify(bool bAdded)
+        {
+            Handlers?.Invoke(bAdded);
         }
     }
 }

@@ -90,6 +90,58 @@ namespace Evritra.Tests
         }
 
         [Fact]
+        public void ASearchStartedDuringAnotherReportsThePeersItFinds()
+        {
+            StartAndWait(QuickControl);
+            int found = 0;
+            EventHandler<SelnotraFindPeersEventArgs> onFound = (sender, e) => Interlocked.Increment(ref found);
+            Finder.SelnotraFindPeersEvent += onFound;
+            try
+            {
+                using (var peer = Udp(QuickControl))
+                {
+                    Finder.FindSelnotraPeersAsync();
+                    Thread.Sleep(1000);
+                    Finder.FindSelnotraPeersAsync();
+                    // the first search has sent its discoveries and given way to the second
+                    Thread.Sleep(5500);
+                    IPEndPoint sdk = null;
+                    peer.Receive(ref sdk);
+                    peer.Send(Packet(DiscoveryACK, QuickControl, new Evritra.SDKCommon.PlatformInformation("peer-e-uid", "peer-e")), 4096, sdk);
+
+                    Assert.True(WaitFor(() => found > 0, 3000));
+                }
+            }
+            finally
+            {
+                Finder.SelnotraFindPeersEvent -= onFound;
+                Finder.CancelFindSelnotraPeersAsync();
+            }
+        }
+
+        [Fact]
+        public void AStartOnAPortTakenByAnotherProgramLogsTheFailedBind()
+        {
+            const int port = 13700;
+            var taken = new TcpListener(IPAddress.Any, port);
+            taken.Start();
+            Func<int> failures = () => System.Text.RegularExpressions.Regex.Matches(SDKCommonTests.ReadLog(), "Init Local Socket exception").Count;
+            int before = failures();
+            try
+            {
+                Finder.StopSelnotraPeerDiscovery();
+                Finder.StartSelnotraPeerDiscovery((SelnotraConnectPort)port);
+
+                Assert.True(WaitFor(() => failures() > before));
+            }
+            finally
+            {
+                Finder.StopSelnotraPeerDiscovery();
+                taken.Stop();
+            }
+        }
+
+        [Fact]
         public void DiscoveryFromAPeerIsAnsweredWithOurPlatformInformation()
         {
             StartAndWait(QuickControl);
@@ -206,6 +258,47 @@ namespace Evritra.Tests
         }
 
         [Fact]
+        public async Task AReconnectReplacesTheControlLinkWithoutASocketException()
+        {
+            UseAppPort(QuickDisplay);
+            var data = Listen(QuickDisplay);
+            var control = Listen(QuickDisplay - 1);
+            int raised = 0;
+            EventHandler<SelnotraPeerSocketExceptionEventArgs> onException = (sender, e) => Interlocked.Increment(ref raised);
+            var first = Peer();
+            var second = Peer();
+            Finder.SelnotraPeerSocketException += onException;
+            try
+            {
+                await Finder.ConnectSelnotraPeerAsync(first);
+                using (data.AcceptSocket())
+                using (var oldControl = control.AcceptSocket())
+                {
+                    Assert.Equal(CheckConnection, TypeOf(ReadPacket(oldControl)));
+                    await Finder.ConnectSelnotraPeerAsync(second);
+                    using (data.AcceptSocket())
+                    using (var newControl = control.AcceptSocket())
+                    {
+                        while (ReadPacket(oldControl) != null)
+                        {
+                        }
+                        Assert.Equal(CheckConnection, TypeOf(ReadPacket(newControl)));
+                        Thread.Sleep(1000);
+                        Assert.Equal(0, raised);
+                    }
+                }
+            }
+            finally
+            {
+                Finder.SelnotraPeerSocketException -= onException;
+                Finder.DisconnectSelnotraPeer(first);
+                Finder.DisconnectSelnotraPeer(second);
+                data.Stop();
+                control.Stop();
+            }
+        }
+
+        [Fact]
         public async Task ConnectWhereNobodyListensGivesNoSocketAndCancelClosesTheSocket()
         {
             UseAppPort(QuickDisplay);
@@ -230,8 +323,10 @@ namespace Evritra.Tests
             }
         }
 
-        [Fact]
-        public async Task ACancelDuringAConnectGivesNoSocket()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task ACancelDuringAConnectGivesNoSocketAndReachesOnlyItsPeer(bool cancelThisPeer)
         {
             UseAppPort(QuickDisplay);
             // A backlog of 0 holds one waiting connection: while it waits, the peer drops the SDK's SYN, so its connect hangs.
@@ -243,10 +338,13 @@ namespace Evritra.Tests
             {
                 var connecting = Task.Run(async () => await Finder.ConnectSelnotraPeerAsync(peer));
                 Assert.True(WaitFor(() => IsConnecting(QuickDisplay)));
-                Finder.CancelConnectSelnotraPeer(peer);
+                if (cancelThisPeer)
+                    Finder.CancelConnectSelnotraPeer(peer);
+                else
+                    Finder.DisconnectSelnotraPeer(Peer("127.0.0.3"));
                 data.AcceptSocket().Dispose();
 
-                Assert.Null(await connecting);
+                Assert.Equal(cancelThisPeer, await connecting == null);
             }
             finally
             {
@@ -283,6 +381,7 @@ namespace Evritra.Tests
         public void NativeInterfaceServesEachIncomingConnectionAsAWorker()
         {
             var workers = new List<int>();
+            ConnectSdkInterface.CloseAll(); // before any Initialize: nothing to close
             Assert.Equal(0, ConnectSdkInterface.Initialize(QuickControl));
             ConnectSdkInterface.RegisterCallback(id => { lock (workers) workers.Add(id); });
             Assert.True(WaitFor(() => IsBound(QuickControl)));
@@ -293,7 +392,9 @@ namespace Evritra.Tests
                 Assert.True(WaitFor(() => { lock (workers) return workers.Count == 1; }));
                 first.Client.Send(Encoding.UTF8.GetBytes("from peer"));
                 Assert.Equal(0, ConnectSdkInterface.Read(out byte[] data, workers[0], out int error));
-                Assert.Equal("from peer", Encoding.UTF8.GetString(data, 0, 9));
+                Assert.Equal("from peer", Encoding.UTF8.GetString(data));
+                // the socket's keep-alive is set in the native tcp_keepalive layout: three 32-bit fields
+                Assert.Equal(new byte[] { 1, 0, 0, 0, 0xD0, 7, 0, 0, 0xF4, 1, 0, 0 }, new KeepAliveValues().GetBytes());
                 Assert.Equal(0, ConnectSdkInterface.Send(Encoding.UTF8.GetBytes("to peer"), workers[0], out error));
                 var received = new byte[7];
                 Assert.Equal(7, first.Client.Receive(received));
@@ -305,12 +406,16 @@ namespace Evritra.Tests
 
                 second.Connect(IPAddress.Loopback, QuickControl);
                 Assert.True(WaitFor(() => { lock (workers) return workers.Count == 2; }));
+                second.Client.Shutdown(SocketShutdown.Send);
+                Assert.Equal(0, ConnectSdkInterface.Read(out data, workers[1], out error));
+                Assert.Empty(data);
                 ConnectSdkInterface.DisconnectAll();
                 Assert.Equal(0, second.Client.Receive(received));
             }
 
             ConnectSdkInterface.CloseAll();
             Assert.True(WaitFor(() => Refused(QuickControl)));
+            NewFinder(); // Initialize turned UDP discovery off on the host's finder
         }
 
         static byte[] TriggerTap(string hostName, bool isBack = false) => NfcLibWinRTTests.Ndef("application/vnd.evritra.quickcontrol", Encoding.Unicode.GetBytes(

@@ -176,6 +176,13 @@ namespace Evritra.Tests
                 NFPdriverInterface.ProximityDevice.Tap(tap);
                 Assert.True(WaitFor(() => File.Exists(quickCast + ".args") && File.ReadAllText(quickCast + ".args").Length > 0));
                 Assert.Equal("nfc|share photo.jpg|", File.ReadAllText(quickCast + ".args"));
+
+                // the reader is unplugged and plugged in again: taps are still handled
+                File.Delete(quickCast + ".args");
+                NFPdriverInterface.NfcDeviceNotify.Notify(false);
+                NFPdriverInterface.NfcDeviceNotify.Notify(true);
+                NFPdriverInterface.ProximityDevice.Tap(tap);
+                Assert.True(WaitFor(() => File.Exists(quickCast + ".args") && File.ReadAllText(quickCast + ".args").Length > 0));
             }
             finally
             {

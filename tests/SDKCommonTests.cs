@@ -12,7 +12,9 @@ namespace Evritra.Tests
         // The folder as 011's FileLogger and Logger build it from %PUBLIC%.
         static string LogFolder => new DirectoryInfo(Environment.GetEnvironmentVariable("public") + "\\Evritra\\EvritraConnect\\").FullName;
 
-        static string ReadLog() => ReadShared(LogFolder + string.Format("SDKLog_{0}.txt", DateTime.Now.ToString("yy_MM_dd")));
+        static string LogFile => LogFolder + string.Format("SDKLog_{0}.txt", DateTime.Now.ToString("yy_MM_dd"));
+
+        internal static string ReadLog() => ReadShared(LogFile);
 
         [Fact]
         public void LoggerWritesErrorsAlwaysAndInformationOnlyWhenTheFlagFileExists()
@@ -36,6 +38,24 @@ namespace Evritra.Tests
             {
                 File.Delete(flag);
             }
+        }
+
+        [Fact]
+        public void LinesLoggedWhileAnotherProgramHoldsTheFileAreWrittenOnceItIsFree()
+        {
+            var id = Guid.NewGuid().ToString("N");
+            Logger.Log("before " + id, LOGSEVERITY.Error);
+            Assert.True(WaitFor(() => ReadLog().Contains("before " + id)));
+
+            using (new FileStream(LogFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Logger.Log("while held " + id, LOGSEVERITY.Error);
+                System.Threading.Thread.Sleep(500);
+            }
+            Logger.Log("after " + id, LOGSEVERITY.Error);
+
+            Assert.True(WaitFor(() => ReadLog().Contains("after " + id)));
+            Assert.Contains("while held " + id, ReadLog());
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using uwp::Evritra.SDKCommon;
 using Version = uwp::Evritra.SDKCommon.Version;
@@ -41,10 +42,10 @@ namespace Evritra.Tests
         }
 
         [Theory]
-        [InlineData("1.0.0.9", "0.9", true)]
-        [InlineData("1.0.1", "1.0", false)]
-        [InlineData("1.0", "1.1", false)]
-        public void ValidateAcceptsProtocolVersionsUpTo100(string discovery, string transfer, bool valid)
+        [InlineData("1.0.0.9", "1.1", true)]
+        [InlineData("1.0", "0.9", false)]
+        [InlineData("2.0", "1.0", false)]
+        public void ValidateAcceptsProtocolVersionsOfTheSameMajor(string discovery, string transfer, bool valid)
         {
             Assert.Equal(valid, PlatformInformationPacketHelper.Validate(Info(discovery, transfer)));
         }
@@ -90,6 +91,40 @@ namespace Evritra.Tests
             finally
             {
                 Logger.LogAll = false;
+                Logger.UnRegistUICommandHandler(handler);
+            }
+        }
+
+        [Fact]
+        public void EveryLineReachesTheHandlersWhileOthersRegister()
+        {
+            int lines = 0;
+            bool done = false;
+            var leading = new UICommandHandler((text, style) => Task.CompletedTask);
+            var handler = new UICommandHandler((text, style) => { Interlocked.Increment(ref lines); return Task.CompletedTask; });
+            Logger.RegistUICommandHandler(leading);
+            Logger.RegistUICommandHandler(handler);
+            var churn = Task.Run(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    var other = new UICommandHandler((text, style) => Task.CompletedTask);
+                    Logger.RegistUICommandHandler(other);
+                    Logger.UnRegistUICommandHandler(other);
+                }
+            });
+            try
+            {
+                for (int i = 0; i < 200; i++)
+                    Logger.Log("error " + i, LOGSEVERITY.Error);
+
+                Assert.True(WaitFor(() => lines == 200, 5000));
+            }
+            finally
+            {
+                Volatile.Write(ref done, true);
+                churn.Wait();
+                Logger.UnRegistUICommandHandler(leading);
                 Logger.UnRegistUICommandHandler(handler);
             }
         }

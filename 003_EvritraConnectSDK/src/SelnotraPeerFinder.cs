@@ -126,12 +126,12 @@ namespace Evritra.ConnectSDK
                             await this.WifiDirectSearch.SearchDevice();
                         }
 
-                        await Task.Delay(WAIT_MILLIS_PEERFINDER_SEARCH_DEVICE, this.StartSearchTokenSource.Token);
+                        await Task.Delay(WAIT_MILLIS_PEERFINDER_SEARCH_DEVICE, CancelToken.Token);
 
                         endTime = DateTime.Now;
 
                         //停止发包
-                        this.StartSearchTokenSource.Cancel();
+                        CancelToken.Cancel();
                         this.StartSearchTokenSource = null;
 
                         //新发起搜索后，后台收听锁定
@@ -140,11 +140,15 @@ namespace Evritra.ConnectSDK
                     }
                     catch (TaskCanceledException)
                     {
-                        IsBackgroundUpdatePeerListEnabled = false;
+                        if (this.StartSearchTokenSource == CancelToken)
+                            IsBackgroundUpdatePeerListEnabled = false;
                         Logger.Log("cancel last search.");
                     }
-                    catch (Exception)
-                    { }
+                    catch (Exception ex)
+                    {
+                        IsBackgroundUpdatePeerListEnabled = false;
+                        Logger.Log("Search exception: " + ex.Message, LOGSEVERITY.ERROR);
+                    }
                 }
             });
         }
@@ -193,8 +197,10 @@ namespace Evritra.ConnectSDK
                     IsBackgroundUpdatePeerListEnabled = false;
                     Logger.Log("cancel last search.");
                 }
-                catch (Exception)
-                { }
+                catch (Exception ex)
+                {
+                    Logger.Log("Get peer list exception: " + ex.Message, LOGSEVERITY.ERROR);
+                }
 
                 return searchReultList1;
             }).AsAsyncOperation();
@@ -554,12 +560,13 @@ namespace Evritra.ConnectSDK
                 Logger.Log("NFC trigger ready to Connect. name=" + e.Info.HostName, LOGSEVERITY.WARNING);
 
                 bool isNFCTriggerConnected = false;
+                Windows.Networking.Sockets.StreamSocket _NFCTriggerSocket = null;
 
                 try
                 {
                     var remoteHostName = new Windows.Networking.HostName(e.Info.IP);
 
-                    var _NFCTriggerSocket = new Windows.Networking.Sockets.StreamSocket();
+                    _NFCTriggerSocket = new Windows.Networking.Sockets.StreamSocket();
 
                     await _NFCTriggerSocket.ConnectAsync(remoteHostName, ((int)eAppPort).ToString());
                     isNFCTriggerConnected = true;
@@ -569,6 +576,7 @@ namespace Evritra.ConnectSDK
                 }
                 catch (Exception ex)
                 {
+                    if (!isNFCTriggerConnected) _NFCTriggerSocket?.Dispose();
                     Logger.Log("IPSubnet connect faild, ex=" + ex.Message, LOGSEVERITY.WARNING);
                 }
 
@@ -646,6 +654,7 @@ namespace Evritra.ConnectSDK
         protected virtual void Dispose(bool disposing)
         {
             IPSubnetSearch.Dispose();
+            _selnotraUPNPDevSearch.Dispose();
             if (AllowSelnotraDeviceWiFiDirect)
                 WifiDirectSearch.Dispose();
             _oNFCTrigger.Dispose();

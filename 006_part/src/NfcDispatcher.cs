@@ -51,6 +51,10 @@ namespace NalService
                 {
                     Trace.WriteLine("NAL: NfcLib Nfc device notitification handler ERROR_NFC_DEVICE_NOT_FOUND");
                 }
+                else
+                {
+                    Subscribe();
+                }
             }
             else
             {
@@ -211,6 +215,8 @@ namespace NalService
                     payloadlength = BitConverter.ToInt32(length, 0);
                     currentNDEFDataOffset = 6;
                 }
+                // IL flag: an ID length byte follows the lengths, and the ID the type
+                int recordIDlength = ((sourceByteArray[0] & 0x08) != 0) ? sourceByteArray[currentNDEFDataOffset++] : 0;
 
                 int IDlength = Convert.ToInt32(sourceByteArray[1]);
                 Byte[] dataID = new Byte[IDlength];
@@ -218,7 +224,7 @@ namespace NalService
                 String stringIDResult = System.Text.Encoding.UTF8.GetString(dataID, 0, IDlength);
 
                 Byte[] data = new Byte[payloadlength];
-                Buffer.BlockCopy(sourceByteArray, currentNDEFDataOffset + typelength, data, 0, payloadlength);
+                Buffer.BlockCopy(sourceByteArray, currentNDEFDataOffset + typelength + recordIDlength, data, 0, payloadlength);
                 String stringDataResult = System.Text.Encoding.UTF8.GetString(data, 0, payloadlength);
                 Trace.WriteLine("NAL : Application type is TapToShare");
                 NfcData nfcData = new NfcData(AppID.TapToShare, data, (uint)payloadlength);
@@ -276,6 +282,7 @@ namespace NalService
                         Process.Start(strQuickCastAppPath, strArgs);
                     }
                 }
+                key.Close();
             }
             if (bMessageBoxShow && !m_bMsgBoxShown)
             {

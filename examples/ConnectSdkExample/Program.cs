@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -36,14 +35,15 @@ namespace ConnectSdkExample
             {
                 byte[] data;
                 int socketError;
-                // Read hands back the whole buffer: an empty one means the peer has closed.
-                while (ConnectSdkInterface.Read(out data, workerId, out socketError) == 0 && data.Any(b => b != 0))
-                    Console.WriteLine("peer " + workerId + ": " + Encoding.UTF8.GetString(data).TrimEnd('\0'));
+                // Read hands back the bytes read: none means the peer has closed.
+                while (ConnectSdkInterface.Read(out data, workerId, out socketError) == 0 && data.Length > 0)
+                    Console.WriteLine("peer " + workerId + ": " + Encoding.UTF8.GetString(data));
                 ConnectSdkInterface.Close(workerId);
             }));
             int status = ConnectSdkInterface.Initialize(port);
             Console.WriteLine(status == 0 ? "listening on " + port : "cannot start: " + status);
-            Thread.Sleep(Timeout.Infinite);
+            if (status == 0)
+                Thread.Sleep(Timeout.Infinite);
             return status;
         }
 

@@ -55,17 +55,17 @@ namespace Evritra.ConnectSDK
 
         void IUPnPDeviceFinderCallback.DeviceAdded(int lFindData, UPnPDevice pDevice)
         {
-            SelnotraDeviceAdded(pDevice);
+            SelnotraDeviceAdded?.Invoke(pDevice);
         }
 
         void IUPnPDeviceFinderCallback.DeviceRemoved(int lFindData, string bstrUDN)
         {
-            SelnotraDeviceRemoved(bstrUDN);
+            SelnotraDeviceRemoved?.Invoke(bstrUDN);
         }
 
         void IUPnPDeviceFinderCallback.SearchComplete(int lFindData)
         {
-            SelnotraSearchCompleted();
+            SelnotraSearchCompleted?.Invoke();
         }
 
         #endregion

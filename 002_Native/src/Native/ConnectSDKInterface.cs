@@ -42,6 +42,7 @@ namespace ConnectSDKInterface
 			}
 
 			mPeerFinder.AllowSelnotraDiscoveryUDP = false;
+			mPeerFinder.SelnotraPeerConnectionRequested -= ConnectionRequestedCallback;
 			mPeerFinder.SelnotraPeerConnectionRequested += ConnectionRequestedCallback;
 
 			bool success = mPeerFinder.StartSelnotraPeerDiscovery((SelnotraConnectPort)port);
@@ -111,6 +112,7 @@ namespace ConnectSDKInterface
 
 			int readBytes = 0;
 			var readResult = worker.Read(out data, out readBytes);
+			Array.Resize(ref data, readBytes);
 			socketError = (int)readResult;
 			if (readResult != SocketError.Success)
 			{
@@ -168,8 +170,11 @@ namespace ConnectSDKInterface
 
 			mCallback = null;
 
-			mPeerFinder.SelnotraPeerConnectionRequested -= ConnectionRequestedCallback;
-            mPeerFinder.StopSelnotraPeerDiscovery();
+			if (mPeerFinder != null)
+			{
+				mPeerFinder.SelnotraPeerConnectionRequested -= ConnectionRequestedCallback;
+				mPeerFinder.StopSelnotraPeerDiscovery();
+			}
 		    mCallback = null;
 		}
 
@@ -246,14 +251,14 @@ namespace ConnectSDKInterface
 
     public class KeepAliveValues 
     {
-        public const UInt64 KEEPALIVE_ON = 1;
-        public const UInt64 KEEPALIVE_OFF = 0;
-        public const UInt64 DEFAULT_TIME = 2000;
-        public const UInt64 DEFAULT_INTERVAL = 500;
+        public const UInt32 KEEPALIVE_ON = 1;
+        public const UInt32 KEEPALIVE_OFF = 0;
+        public const UInt32 DEFAULT_TIME = 2000;
+        public const UInt32 DEFAULT_INTERVAL = 500;
 
-        public UInt64 OnOff;
-        public UInt64 KeepAliveTime;
-        public UInt64 KeepAliveInterval;
+        public UInt32 OnOff;
+        public UInt32 KeepAliveTime;
+        public UInt32 KeepAliveInterval;
 
         public KeepAliveValues()
         {
@@ -262,7 +267,7 @@ namespace ConnectSDKInterface
             KeepAliveInterval = DEFAULT_INTERVAL;
         }
 
-        public KeepAliveValues(bool isOn, UInt64 time, UInt64 interval)
+        public KeepAliveValues(bool isOn, UInt32 time, UInt32 interval)
         {
             if(isOn)
             {

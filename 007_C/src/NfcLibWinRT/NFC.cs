@@ -955,6 +955,11 @@ namespace NfcLibWinRT
                 return ERROR_CALLER_NOT_SIGNED_BY_EVRITRA;
             }
 
+            if (_proximitydev == null)
+            {
+                return ERROR_NFC_DEVICE_NOT_FOUND;
+            }
+
             _proximitydev.StopPublishingMessage(publishID);
 
             StopTimer(publishID);

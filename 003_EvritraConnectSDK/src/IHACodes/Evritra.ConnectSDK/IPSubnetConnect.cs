@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Foundation;
@@ -10,13 +11,14 @@ namespace Evritra.ConnectSDK
 {
     class IPSubnetConnect : IConnect
     {
-        private bool Cancel = false;
+        // the peers whose connect was cancelled or disconnected since it began
+        private readonly ConditionalWeakTable<SelnotraPeerInformation, object> Cancelled = new ConditionalWeakTable<SelnotraPeerInformation, object>();
 
         public IAsyncOperation<StreamSocket> Connect(SelnotraPeerInformation peerInfo)
         {
             return Task.Run<StreamSocket>(new Func<Task<StreamSocket>>(async () =>
             {
-                Cancel = false;
+                Cancelled.Remove(peerInfo);
                 StreamSocket socket = null;
                 try
                 {
@@ -36,11 +38,12 @@ namespace Evritra.ConnectSDK
                 }
                 finally
                 {
-                    if (Cancel && socket != null)
+                    if (Cancelled.TryGetValue(peerInfo, out _) && socket != null)
                     {
 
                         socket.Dispose();
                         socket = null;
+                        peerInfo.Socket = null;
                     }
                 }
 
@@ -52,7 +55,7 @@ namespace Evritra.ConnectSDK
         {
             try
             {
-                Cancel = true;
+                Cancelled.GetValue(peerInfo, p => null);
                 if (peerInfo.Socket != null)
                 {
                     peerInfo.Socket.Dispose();
@@ -72,7 +75,7 @@ namespace Evritra.ConnectSDK
         {
             try
             {
-                Cancel = true;
+                Cancelled.GetValue(peerInfo, p => null);
                 if (peerInfo.Socket != null)
                 {
                     peerInfo.Socket.Dispose();

@@ -66,8 +66,8 @@ namespace Evritra.ConnectSDK
         {
             try
             {
-                _clientSocket.Dispose();
-                _datagramSocket.Dispose();
+                _clientSocket?.Dispose();
+                _datagramSocket?.Dispose();
             }
             catch (Exception e)
             {

@@ -21,21 +21,23 @@ namespace Evritra.SDKCommon
             var task = Task.Run(async () =>
             {
                 var pos = log.Split('\n');
+                List<UICommandHandler> handlers;
+                lock (UICommands) handlers = new List<UICommandHandler>(UICommands);
                 foreach (var t in pos)
                 {
-                    UICommands.ForEach(async x => await x.Execute(t + "\r\n", style));
+                    handlers.ForEach(async x => await x.Execute(t + "\r\n", style));
                 }
             });
         }
 
         internal static void RegistUICommandHandler(UICommandHandler ICommand)
         {
-            UICommands.Add(ICommand);
+            lock (UICommands) UICommands.Add(ICommand);
         }
 
         internal static void UnRegistUICommandHandler(UICommandHandler ICommand)
         {
-            UICommands.Remove(ICommand);
+            lock (UICommands) UICommands.Remove(ICommand);
         }
 
         internal static bool LogAll { get; set; }
@@ -85,8 +87,8 @@ namespace Evritra.SDKCommon
                 }
                 if (eSeverity == LOGSEVERITY.Error && DetailRequired)
                 {
-                    System.Diagnostics.StackTrace stackTrace = new System.Diagnostics.StackTrace();
-                    StackFrame frame = stackTrace.GetFrame(1);
+                    System.Diagnostics.StackTrace stackTrace = new System.Diagnostics.StackTrace(true);
+                    StackFrame frame = stackTrace.GetFrame(2);
 
                     System.Type declaringType = frame.GetMethod().DeclaringType;
 

@@ -239,8 +239,8 @@ namespace Evritra.SDKCommon
             Version discoveryVersion = platformInformation.DiscoveryProtocolVersion;
             Version transferVersion = platformInformation.TransferProtocolVersion;
 
-            bool isDiscoveryBetter = Version.Compare(new Version("1.0.0.0"), discoveryVersion) >= 0;
-            bool isTransferBetter = Version.Compare(new Version("1.0.0.0"), transferVersion) >= 0;
+            bool isDiscoveryBetter = new Version("1.0.0.0").Major == discoveryVersion.Major;
+            bool isTransferBetter = new Version("1.0.0.0").Major == transferVersion.Major;
 
             return isDiscoveryBetter && isTransferBetter;
 

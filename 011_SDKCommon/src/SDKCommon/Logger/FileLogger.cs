@@ -83,27 +83,35 @@ namespace Evritra.SDKCommon
                     while (true)
                     {
                         _resetEvent.WaitOne(Timeout.Infinite);
-                    
-                        outStream  = new FileStream(di.FullName + _LogFileName, FileMode.Append);
-                        List< string > manager_List;
+                        try
+                        {
+                            outStream  = new FileStream(di.FullName + _LogFileName, FileMode.Append);
+                            List< string > manager_List;
 
-                        lock (_QueueLock)
-                        {
-                            manager_List = new List< string >();
-                            while (_queue.Count >= 1)
+                            lock (_QueueLock)
                             {
-                                manager_List.Add(_queue.Dequeue());
+                                manager_List = new List< string >();
+                                while (_queue.Count >= 1)
+                                {
+                                    manager_List.Add(_queue.Dequeue());
+                                }
                             }
-                        }
                        
-                        foreach (string s in manager_List)
-                        {
-                            var responseBytes = new UTF8Encoding(true).GetBytes(s);
-                            outStream.Write(responseBytes, 0, responseBytes.Length);
+                            foreach (string s in manager_List)
+                            {
+                                var responseBytes = new UTF8Encoding(true).GetBytes(s);
+                                outStream.Write(responseBytes, 0, responseBytes.Length);
+                            }
+                            outStream.Flush();
+                            outStream.Close();
+                            outStream = null;
                         }
-                        outStream.Flush();
-                        outStream.Close();
-                        outStream = null;
+                        catch (IOException)
+                        {
+                            // the file is busy: what is still queued is written with the next message
+                            try { outStream?.Close(); } catch (IOException) { }
+                            outStream = null;
+                        }
                     }
                 }
                 catch (Exception)

@@ -29,7 +29,7 @@ namespace Evritra.ConnectSDK
                 { strResult = fRes[0].CanonicalName; }
                 else if (fRes.Count > 1)
                 {
-                    var sRes = fRes.Where(item => !item.CanonicalName.StartsWith("169.254")).FirstOrDefault();
+                    var sRes = fRes.Where(item => !item.CanonicalName.StartsWith("169.254")).FirstOrDefault() ?? fRes[0];
                     strResult = sRes.CanonicalName;
                 }
             }

@@ -36,6 +36,7 @@ using System.Threading;
                     throw new ObjectDisposedException("ControlCommander", "ControlCommander is disposed");
                 }
 
+                SocketToken?.Cancel();
                 LiveSocketDispose();
                 if (value != null)
                 {
@@ -108,7 +109,7 @@ using System.Threading;
                 {
                     int nSize = Packet.BufferSize;
                     byte[] buffer = new byte[nSize];
-                    while (true)
+                    while (!token.IsCancellationRequested)
                     {
                         if ((await LiveSocket.InputStream.ReadAsync(buffer.AsBuffer(), (uint)nSize, InputStreamOptions.None)).Length == 0) throw new System.IO.EndOfStreamException();
                         await HandleDataFromSocket(buffer);
@@ -116,6 +117,7 @@ using System.Threading;
                 }
                 catch (Exception ex)
                 {
+                    if (token.IsCancellationRequested) return;
                     SocketErrorStatus status = SocketError.GetStatus(ex.HResult);
                     Logger.Log("CreateReadPacketFromSocketTask, ex = " + ex.Message + ", status = " + status, LOGSEVERITY.ERROR);
                     OnSocketException(this, new SelnotraPeerSocketExceptionEventArgs(status == SocketErrorStatus.Unknown ? SocketExceptionType.LocalIOException : SocketExceptionType.NetworkException));
@@ -147,7 +149,7 @@ using System.Threading;
                 }
                 catch (Exception ex)
                 {
-
+                    if (token.IsCancellationRequested) return;
                     SocketErrorStatus status = SocketError.GetStatus(ex.HResult);
                     Logger.Log("CreateWritePacketToSocketTask, ex = " + ex.Message + ", status = " + status, LOGSEVERITY.ERROR);
                     OnSocketException(this, new SelnotraPeerSocketExceptionEventArgs(status == SocketErrorStatus.Unknown ? SocketExceptionType.LocalIOException : SocketExceptionType.NetworkException));
@@ -193,7 +195,7 @@ using System.Threading;
                     _connectListener = new StreamSocketListener();
                 }
                 _connectListener.ConnectionReceived += StreamSocketListener_ConnectionReceived;
-                _connectListener.BindServiceNameAsync(nPortNumber.ToString());
+                _connectListener.BindServiceNameAsync(nPortNumber.ToString()).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {

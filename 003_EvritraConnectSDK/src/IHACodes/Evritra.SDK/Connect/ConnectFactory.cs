@@ -57,7 +57,7 @@ namespace Evritra.ConnectSDK
                     _connectListener = new StreamSocketListener();
                 }
                 _connectListener.ConnectionReceived += StreamSocketListener_ConnectionReceived;
-                _connectListener.BindServiceNameAsync(nPortNumber.ToString());
+                _connectListener.BindServiceNameAsync(nPortNumber.ToString()).GetAwaiter().GetResult();
 
                 if (IsSupportWifiDirect)
                 {
@@ -86,6 +86,8 @@ namespace Evritra.ConnectSDK
                     PeerConnectionRequestReceived(this, eventargs);
 
                 }
+                else
+                    soket.Dispose();
             }
             catch (Exception ex)
             {
@@ -114,6 +116,8 @@ namespace Evritra.ConnectSDK
                     eventargs.PeerType = SelnotraPeerType.IPSubnet;
                     this.PeerConnectionRequestReceived(this, eventargs);
                 }
+                else
+                    args.Socket.Dispose();
             }
             catch (Exception ex)
             {

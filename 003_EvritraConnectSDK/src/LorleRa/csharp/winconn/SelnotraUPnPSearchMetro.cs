@@ -69,8 +69,8 @@ namespace Evritra.ConnectSDK
                                 if (!IsExistPeerList(peerInfo.Name) && SearchDeviceEventReceived != null)
                                 {
                                     SearchDeviceEventReceived(this, new DeviceReceivedEventArgs(peerInfo));
+                                    _lnvpeerList.Add(peerInfo);
                                 }
-                                _lnvpeerList.Add(peerInfo);
                             }
                         }
                     }
@@ -187,8 +187,8 @@ namespace Evritra.ConnectSDK
                                     if (!IsExistPeerList(peerInfo.Name) && SearchDeviceEventReceived != null)
                                     {
                                         SearchDeviceEventReceived(this, new DeviceReceivedEventArgs(peerInfo));
+                                        _lnvpeerList.Add(peerInfo);
                                     }
-                                    _lnvpeerList.Add(peerInfo);
                                 }
                             }
                         }
@@ -244,7 +244,7 @@ namespace Evritra.ConnectSDK
 
         public void Dispose()
         {
-
+            SelnotraConnectDeviceWatcherStop();
         }
     }
 }

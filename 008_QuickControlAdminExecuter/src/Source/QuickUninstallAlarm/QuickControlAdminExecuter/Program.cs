@@ -16,22 +16,24 @@ namespace QuickControlAdminExecuter
         private const String SERVICE_NAME = "QuickControlService";
         private const String MASTER_SERVICE_NAME = "QuickControlMasterSvc";
 
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
+            Boolean bSucceeded = true;
             foreach (var value in args)
             {
                 switch (value)
                 {
                     case "-start":
-                        ServiceStarter(SERVICE_STATUS.START);
+                        bSucceeded &= ServiceStarter(SERVICE_STATUS.START);
                         break;
                     case "-stop":
-                        ServiceStarter(SERVICE_STATUS.STOP);
+                        bSucceeded &= ServiceStarter(SERVICE_STATUS.STOP);
                         break;
                     default:
                         break;
                 }
             }
+            return bSucceeded ? 0 : 1;
         }
 
         private static Boolean ServiceStarter(SERVICE_STATUS status)
