@@ -44,7 +44,7 @@ namespace Windows.Storage
             return Task.Run(() =>
             {
                 var path = IOPath.Combine(Directory.CreateDirectory(Path).FullName, desiredName);
-                File.Open(path, FileMode.OpenOrCreate).Dispose();
+                File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite).Dispose();
                 return new StorageFile(path);
             }).AsAsyncOperation();
         }

@@ -96,7 +96,7 @@ namespace Evritra.Tests
         }
 
         [Fact]
-        public void EveryLineReachesTheHandlersWhileOthersRegister()
+        public async Task EveryLineReachesTheHandlersWhileOthersRegister()
         {
             int lines = 0;
             bool done = false;
@@ -123,7 +123,7 @@ namespace Evritra.Tests
             finally
             {
                 Volatile.Write(ref done, true);
-                churn.Wait();
+                await churn;
                 Logger.UnRegistUICommandHandler(leading);
                 Logger.UnRegistUICommandHandler(handler);
             }
