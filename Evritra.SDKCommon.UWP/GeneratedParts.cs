@@ -1,4 +1,4 @@
-// The halves of the generated WinRT classes (_obj/localuniversal/generated) that hold their properties.
+// The halves of the generated WinRT classes (Generated/) that hold their properties.
 namespace Evritra.SDKCommon
 {
     internal sealed partial class PlatformInformation2
@@ -22,7 +22,7 @@ namespace Evritra.SDKCommon
         public int Revision { get; set; }
     }
 
-    // The factory and static interfaces that the WinRT metadata of the generated classes names (_obj/.../generated).
+    // The factory and static interfaces that the WinRT metadata of the generated classes names (Generated/).
     internal interface IPlatformInformationFactory
     {
     }
