@@ -8,7 +8,7 @@ namespace Evritra.ConnectSDK
         public static BroadcastCommandPacket Parse(byte[] arrByte)
         {
             PlatformInformationExchangeCommandPacket packet = PlatformInformationExchangeCommandPacket.Parse(arrByte);
-            bool bIsACK = ((ushort)PacketType.DiscoveryACK == (ushort)packet.Header.Type);
+            bool bIsACK = (PacketType.DiscoveryACK == packet.Header.Type);
             return new BroadcastCommandPacket(packet.PlatformInformation, bIsACK, packet.Header.Reserved);
         }
 

@@ -6,14 +6,13 @@ namespace Evritra.ConnectSDK
     {
         internal static void TokenDispose(this CancellationTokenSource token)
         {
-            CancellationTokenSource lToken = token;
-            if (lToken != null)
+            if (token != null)
             {
-                if (!lToken.IsCancellationRequested)
+                if (!token.IsCancellationRequested)
                 {
-                    lToken.Cancel();
+                    token.Cancel();
                 }
-                lToken?.Dispose();
+                token.Dispose();
             }
         }
     }

@@ -77,17 +77,17 @@ namespace Evritra.ConnectSDK
             try
             {
                 Logger.Log("Get Peer Connection, name=" + args.PeerInformation.DisplayName, LOGSEVERITY.ERROR);
-                StreamSocket soket = await PeerFinder.ConnectAsync(args.PeerInformation);
+                StreamSocket socket = await PeerFinder.ConnectAsync(args.PeerInformation);
                 if (PeerConnectionRequestReceived != null)
                 {
-                    SelnotraPeerConnectionRequestedEventArgs eventargs = new SelnotraPeerConnectionRequestedEventArgs(soket);
+                    SelnotraPeerConnectionRequestedEventArgs eventargs = new SelnotraPeerConnectionRequestedEventArgs(socket);
                     eventargs.PeerType = SelnotraPeerType.WiFiDirect;
                     Logger.Log("Connect successful! Name=" + args.PeerInformation.DisplayName, LOGSEVERITY.ERROR);
                     PeerConnectionRequestReceived(this, eventargs);
 
                 }
                 else
-                    soket.Dispose();
+                    socket.Dispose();
             }
             catch (Exception ex)
             {

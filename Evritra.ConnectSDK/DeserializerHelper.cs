@@ -55,8 +55,8 @@ namespace Evritra.ConnectSDK
             {
                 using (XmlReader reader = XmlReader.Create(new StringReader(rawXml)))
                 {
-                    DataContractSerializer DerSializer = new DataContractSerializer(typeof(T));
-                    result = (T)DerSializer.ReadObject(reader);
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(T));
+                    result = (T)serializer.ReadObject(reader);
                 }
             }
             catch (Exception ex)

@@ -97,8 +97,7 @@ namespace Evritra.ConnectSDK
             return Task.Run<StreamSocket>(new Func<Task<StreamSocket>>(async () =>
             {
                 SDKCommon.Logger.Log("Reconnect to peer=" + peerInfo.Name + " ,IP=" + peerInfo.IPAddress);
-                StreamSocket reconn = await this.Connect(peerInfo);
-                return reconn;
+                return await this.Connect(peerInfo);
             })).AsAsyncOperation<StreamSocket>();
         }
     }

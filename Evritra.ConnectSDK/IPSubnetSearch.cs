@@ -134,7 +134,7 @@ namespace Evritra.ConnectSDK
                 //handle packet
                 //读取数据
 
-                byte[] _bytes = new byte[4096];
+                byte[] _bytes = new byte[Packet.BufferSize];
                 args.GetDataReader().ReadBytes(_bytes);
 
                 //连接自己不处理

@@ -23,14 +23,14 @@ namespace Evritra.ConnectSDK
                               hn.IPInformation.NetworkAdapter != null &&
                               hn.IPInformation.NetworkAdapter.NetworkAdapterId == internetCP.NetworkAdapter.NetworkAdapterId
                               select hn;
-                var fRes = firstIp.ToList();
+                var adapterHostNames = firstIp.ToList();
                 //off line network has these state, no need network cann't set to NIC1. off network  DHCP
-                if (fRes.Count == 1)
-                { strResult = fRes[0].CanonicalName; }
-                else if (fRes.Count > 1)
+                if (adapterHostNames.Count == 1)
+                { strResult = adapterHostNames[0].CanonicalName; }
+                else if (adapterHostNames.Count > 1)
                 {
-                    var sRes = fRes.Where(item => !item.CanonicalName.StartsWith("169.254")).FirstOrDefault() ?? fRes[0];
-                    strResult = sRes.CanonicalName;
+                    var hostName = adapterHostNames.Where(item => !item.CanonicalName.StartsWith("169.254")).FirstOrDefault() ?? adapterHostNames[0];
+                    strResult = hostName.CanonicalName;
                 }
             }
             return strResult;

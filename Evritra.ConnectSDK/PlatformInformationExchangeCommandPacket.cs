@@ -15,14 +15,14 @@ namespace Evritra.ConnectSDK
             return __Decode(header, arrByte);
         }
 
-        static private PlatformInformationExchangeCommandPacket __Decode(PacketHeader puheader, byte[] arrByte)
+        static private PlatformInformationExchangeCommandPacket __Decode(PacketHeader header, byte[] arrByte)
         {
             if (Packet.BufferSize != (arrByte.Length + PacketHeader.ByteCount))
                 throw new ArgumentException();
             
             PlatformInformation oPlatformInformation = PlatformInformationPacketHelper.Parse(arrByte);
 
-            return new PlatformInformationExchangeCommandPacket(oPlatformInformation, puheader.Type, puheader.Reserved, puheader.Size - PacketHeader.ByteCount - PlatformInformationPacketHelper.PlatformInformationByteCount(oPlatformInformation));
+            return new PlatformInformationExchangeCommandPacket(oPlatformInformation, header.Type, header.Reserved, header.Size - PacketHeader.ByteCount - PlatformInformationPacketHelper.PlatformInformationByteCount(oPlatformInformation));
         }
 
         static public PlatformInformationExchangeCommandPacket Parse(byte[] arrByte)

@@ -161,15 +161,14 @@ namespace Evritra.ConnectSDK
         {
             return Task.Run<IEnumerable<SelnotraPeerInformation>>(async () =>
             {
-                IList<SelnotraPeerInformation> searchReultList1 = new List<SelnotraPeerInformation>();
-                IList<SelnotraPeerInformation> searchReultList2 = new List<SelnotraPeerInformation>();
+                IList<SelnotraPeerInformation> peerList = new List<SelnotraPeerInformation>();
+                IList<SelnotraPeerInformation> upnpPeerList = new List<SelnotraPeerInformation>();
 
                 try
                 {
                     if (this.AllowSelnotraDiscoveryUDP)
                     {
-                        var temp1 = await this.IPSubnetSearch.GetPeerListAsync();
-                        searchReultList1 = temp1.ToList();
+                        peerList = (await this.IPSubnetSearch.GetPeerListAsync()).ToList();
                     }
 
 
@@ -177,19 +176,17 @@ namespace Evritra.ConnectSDK
 
                     if (this.AllowSelnotraDiscoveryUPNP)
                     {
-                        var temp2 = await _selnotraUPNPDevSearch.GetPeerListAsync();
-                        searchReultList2 = temp2.ToList();
+                        upnpPeerList = (await _selnotraUPNPDevSearch.GetPeerListAsync()).ToList();
                     }
                     //将搜索到的设备列表进行merge操作
-                    searchReultList1 = MergePeerLists(searchReultList1, searchReultList2);
+                    peerList = MergePeerLists(peerList, upnpPeerList);
 
                     //Wifidirect类型的设备发现
 
                     if (this.AllowSelnotraDeviceWiFiDirect)
                     {
-                        var temp3 = await this.WifiDirectSearch.GetPeerListAsync();
-                        var searchReultList3 = temp3.ToList();
-                        searchReultList1 = searchReultList1.Concat(searchReultList3).ToList();
+                        var wifiDirectPeerList = (await this.WifiDirectSearch.GetPeerListAsync()).ToList();
+                        peerList = peerList.Concat(wifiDirectPeerList).ToList();
                     }
                 }
                 catch (TaskCanceledException)
@@ -202,7 +199,7 @@ namespace Evritra.ConnectSDK
                     Logger.Log("Get peer list exception: " + ex.Message, LOGSEVERITY.ERROR);
                 }
 
-                return searchReultList1;
+                return peerList;
             }).AsAsyncOperation();
         }
 
@@ -412,14 +409,14 @@ namespace Evritra.ConnectSDK
         {
             get
             {
-                SelnotraPeerType sptp = SelnotraPeerType.Unkonwn;
+                SelnotraPeerType peerTypes = SelnotraPeerType.Unkonwn;
                 if (_oNFCTrigger.IsSupportNFC)
-                    sptp |= SelnotraPeerType.NFC;
+                    peerTypes |= SelnotraPeerType.NFC;
                 if (PeerFinder.SupportedDiscoveryTypes.HasFlag(PeerDiscoveryTypes.Browse))
-                    sptp |= SelnotraPeerType.WiFiDirect;
+                    peerTypes |= SelnotraPeerType.WiFiDirect;
 
-                sptp |= SelnotraPeerType.IPSubnet;
-                return sptp;
+                peerTypes |= SelnotraPeerType.IPSubnet;
+                return peerTypes;
             }
         }
         #endregion

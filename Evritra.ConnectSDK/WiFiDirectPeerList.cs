@@ -69,8 +69,7 @@ namespace Evritra.ConnectSDK
                     PeerFinder.Stop();
                     PeerFinder.Start();
                     Logger.Log("_Peerlist is null, or counts=0, re-search, circle times=" + RetryNum);
-                    IReadOnlyList<PeerInformation> ValuePairList = await PeerFinder.FindAllPeersAsync();
-                    _Peerlist = ValuePairList;
+                    _Peerlist = await PeerFinder.FindAllPeersAsync();
                     Logger.Log("Peer list re-search finish");
 
                     if (RetryNum > 3)

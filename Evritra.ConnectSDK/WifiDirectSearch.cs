@@ -177,17 +177,17 @@ namespace Evritra.ConnectSDK
         private bool IsSupportedWiFiDirect()
         {
             //mechanism on the current device include one or more discovery mechanisms that support the definition of the current application.
-            bool znRet = false;
+            bool bSupported = false;
             try
             {
-                znRet = ((((uint)((uint)PeerFinder.SupportedDiscoveryTypes & (uint)PeerDiscoveryTypes.Browse)) == (uint)PeerDiscoveryTypes.Browse));
+                bSupported = (PeerFinder.SupportedDiscoveryTypes & PeerDiscoveryTypes.Browse) == PeerDiscoveryTypes.Browse;
             }
             catch (Exception exp)
             {
-                znRet = false;
+                bSupported = false;
                 Logger.Log("IsSupportedWiFiDirect exception:" + exp.Message);
             }
-            return znRet;
+            return bSupported;
         }
     }
 }

@@ -164,7 +164,7 @@ namespace Evritra.ConnectSDK.Transfer
                     else
                     {
                         TimeSpan span = DateTime.Now - LastHeartBeatComing;
-                        if (span.TotalSeconds > 30)
+                        if (span.TotalSeconds > HEARTBEATMISSTIMES * HEARTBEATDALAY / 1000)
                         {
                             OnHeartBeatExceptionHappened(this, new SelnotraPeerSocketExceptionEventArgs(SocketExceptionType.NetworkException)
                             { Message = "heart beat" });
