@@ -38,7 +38,7 @@ namespace Evritra.ConnectSDK
                 _nTcpPort = value;
             }
         }
-        int _nTcpPort = 13636;
+        int _nTcpPort = (int)SelnotraConnectPort.SelnotraDiscoveryApp_QuickCast;
         public string IPAddress
         {
             get;

@@ -140,9 +140,9 @@ namespace Evritra.ConnectSDK.Trigger
             _MaskStringByteCount = oExchangeInfo.Mask.Length * 2;
             _GatewayStringByteCount = oExchangeInfo.Gateway.Length * 2;
 
-            int nLengthWithotHeaderBytr = _HostNameByteCount + _IPStringByteCount + _MaskStringByteCount + _GatewayStringByteCount + sizeof(Int32) + sizeof(Int32) + sizeof(Int32) + sizeof(Int32) + sizeof(SelnotraPeerType);
+            int nLengthWithoutHeaderBytes = _HostNameByteCount + _IPStringByteCount + _MaskStringByteCount + _GatewayStringByteCount + sizeof(Int32) + sizeof(Int32) + sizeof(Int32) + sizeof(Int32) + sizeof(SelnotraPeerType);
 
-            Header = Packet.CreateHeader(nLengthWithotHeaderBytr, ProtocolType.CommandControl, PacketType.Trigger, 0);
+            Header = Packet.CreateHeader(nLengthWithoutHeaderBytes, ProtocolType.CommandControl, PacketType.Trigger, 0);
         }
 
         private byte[] __Encode()
