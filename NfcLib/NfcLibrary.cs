@@ -141,7 +141,7 @@ namespace NfcLib
 
         private int m_TagSize = -1;
 
-        private Dictionary<long, MyTimer> dictTimers = new Dictionary<long, MyTimer>();
+        private Dictionary<long, PublishTimer> dictTimers = new Dictionary<long, PublishTimer>();
 
         /// <summary>
         /// Prepares a NFC object, if an NFC device exists on the machine.
@@ -185,8 +185,8 @@ namespace NfcLib
                 deviceWatcher.Updated += deviceWatcher_Updated;
                 deviceWatcher.Start();
 
-                string hello = Windows.Networking.Proximity.ProximityDevice.GetDeviceSelector();
-                Trace.WriteLine("NAL: NfcLib  Devselector " + hello);
+                string deviceSelector = Windows.Networking.Proximity.ProximityDevice.GetDeviceSelector();
+                Trace.WriteLine("NAL: NfcLib  Devselector " + deviceSelector);
 
                 _proximitydev = ProximityDevice.GetDefault();
                 // check for device arrival
@@ -409,8 +409,8 @@ namespace NfcLib
                 byte[] bufArr = new byte[buffer.Length];
                 dataReader.ReadBytes(bufArr);
 
-                BitArray bitsconstant = new BitArray(bufArr);
-                bool SR = bitsconstant.Get(4);
+                BitArray recordBits = new BitArray(bufArr);
+                bool SR = recordBits.Get(4);
 
                 int typelen = Convert.ToInt32(bufArr[1]);
                 int paylen = -1;
@@ -422,12 +422,12 @@ namespace NfcLib
                 }
                 else
                 {
-                    byte[] arr1 = new byte[4];
-                    arr1[0] = bufArr[5];
-                    arr1[1] = bufArr[4];
-                    arr1[2] = bufArr[3];
-                    arr1[3] = bufArr[2];
-                    paylen = BitConverter.ToInt32(arr1, 0);
+                    byte[] payloadLengthBytes = new byte[4];
+                    payloadLengthBytes[0] = bufArr[5];
+                    payloadLengthBytes[1] = bufArr[4];
+                    payloadLengthBytes[2] = bufArr[3];
+                    payloadLengthBytes[3] = bufArr[2];
+                    paylen = BitConverter.ToInt32(payloadLengthBytes, 0);
                     offset = 6;
                 }
 
@@ -500,8 +500,8 @@ namespace NfcLib
                 byte[] bufArr = new byte[buffer.Length];
                 dataReader.ReadBytes(bufArr);
 
-                BitArray bitsconstant = new BitArray(bufArr);
-                bool SR = bitsconstant.Get(4);
+                BitArray recordBits = new BitArray(bufArr);
+                bool SR = recordBits.Get(4);
 
                 int typelen = Convert.ToInt32(bufArr[1]);
                 int paylen = -1;
@@ -513,12 +513,12 @@ namespace NfcLib
                 }
                 else
                 {
-                    byte[] arr1 = new byte[4];
-                    arr1[0] = bufArr[5];
-                    arr1[1] = bufArr[4];
-                    arr1[2] = bufArr[3];
-                    arr1[3] = bufArr[2];
-                    paylen = BitConverter.ToInt32(arr1, 0);
+                    byte[] payloadLengthBytes = new byte[4];
+                    payloadLengthBytes[0] = bufArr[5];
+                    payloadLengthBytes[1] = bufArr[4];
+                    payloadLengthBytes[2] = bufArr[3];
+                    payloadLengthBytes[3] = bufArr[2];
+                    paylen = BitConverter.ToInt32(payloadLengthBytes, 0);
                     offset = 6;
                 }
 
@@ -559,8 +559,8 @@ namespace NfcLib
                 byte[] bufArr = new byte[buffer.Length];
                 dataReader.ReadBytes(bufArr);
 
-                BitArray bitsconstant = new BitArray(bufArr);
-                bool SR = bitsconstant.Get(4);
+                BitArray recordBits = new BitArray(bufArr);
+                bool SR = recordBits.Get(4);
 
                 int typelen = Convert.ToInt32(bufArr[1]);
                 int paylen = -1;
@@ -572,12 +572,12 @@ namespace NfcLib
                 }
                 else
                 {
-                    byte[] arr1 = new byte[4];
-                    arr1[0] = bufArr[5];
-                    arr1[1] = bufArr[4];
-                    arr1[2] = bufArr[3];
-                    arr1[3] = bufArr[2];
-                    paylen = BitConverter.ToInt32(arr1, 0);
+                    byte[] payloadLengthBytes = new byte[4];
+                    payloadLengthBytes[0] = bufArr[5];
+                    payloadLengthBytes[1] = bufArr[4];
+                    payloadLengthBytes[2] = bufArr[3];
+                    payloadLengthBytes[3] = bufArr[2];
+                    paylen = BitConverter.ToInt32(payloadLengthBytes, 0);
                     offset = 6;
                 }
 
@@ -618,8 +618,8 @@ namespace NfcLib
                 byte[] bufArr = new byte[buffer.Length];
                 dataReader.ReadBytes(bufArr);
 
-                BitArray bitsconstant = new BitArray(bufArr);
-                bool SR = bitsconstant.Get(4);
+                BitArray recordBits = new BitArray(bufArr);
+                bool SR = recordBits.Get(4);
 
                 int typelen = Convert.ToInt32(bufArr[1]);
                 int paylen = -1;
@@ -631,12 +631,12 @@ namespace NfcLib
                 }
                 else
                 {
-                    byte[] arr1 = new byte[4];
-                    arr1[0] = bufArr[5];
-                    arr1[1] = bufArr[4];
-                    arr1[2] = bufArr[3];
-                    arr1[3] = bufArr[2];
-                    paylen = BitConverter.ToInt32(arr1, 0);
+                    byte[] payloadLengthBytes = new byte[4];
+                    payloadLengthBytes[0] = bufArr[5];
+                    payloadLengthBytes[1] = bufArr[4];
+                    payloadLengthBytes[2] = bufArr[3];
+                    payloadLengthBytes[3] = bufArr[2];
+                    paylen = BitConverter.ToInt32(payloadLengthBytes, 0);
                     offset = 6;
                 }
 
@@ -810,7 +810,7 @@ namespace NfcLib
                 }
 
                 // start timer (configurable for each publish call, and defaulted to 60 secs)
-                MyTimer tm = new MyTimer(timeOutInSeconds * 1000);
+                PublishTimer tm = new PublishTimer(timeOutInSeconds * 1000);
                 tm.AutoReset = false;
                 tm.msgID = msgId;
                 tm.Elapsed += new ElapsedEventHandler(publishTimer_Elapsed);
@@ -842,7 +842,7 @@ namespace NfcLib
             {
                 int shortrecord = 3;
                 int longrecord = 6;
-                int constsr = 13;
+                int launchAppFixedByteCount = 13;
                 int len = 0;
                 bool shortrecorddata = true;
                 string appName = "App";
@@ -855,34 +855,34 @@ namespace NfcLib
                 byte[] bpath = Encoding.UTF8.GetBytes(fullAppName);
 
                 //total reord length
-                int totalarrlen = constsr + bpath.Length + dataArray.Length;
-                byte[] BtotalArrStart = new byte[totalarrlen];
-                BtotalArrStart[0] = 0; //i.e. 0000 TNF---> Empty
-                BtotalArrStart[1] = 1;
-                BtotalArrStart[2] = 7; // length of windows
-                BtotalArrStart[3] = 87;
-                BtotalArrStart[4] = 105;
-                BtotalArrStart[5] = 110;
-                BtotalArrStart[6] = 100;
-                BtotalArrStart[7] = 111;
-                BtotalArrStart[8] = 119;
-                BtotalArrStart[9] = 115;
-                BtotalArrStart[10] = Convert.ToByte(bpath.Length);
+                int totalarrlen = launchAppFixedByteCount + bpath.Length + dataArray.Length;
+                byte[] launchAppPayload = new byte[totalarrlen];
+                launchAppPayload[0] = 0; //i.e. 0000 TNF---> Empty
+                launchAppPayload[1] = 1;
+                launchAppPayload[2] = 7; // length of windows
+                launchAppPayload[3] = 87;
+                launchAppPayload[4] = 105;
+                launchAppPayload[5] = 110;
+                launchAppPayload[6] = 100;
+                launchAppPayload[7] = 111;
+                launchAppPayload[8] = 119;
+                launchAppPayload[9] = 115;
+                launchAppPayload[10] = Convert.ToByte(bpath.Length);
 
-                System.Buffer.BlockCopy(bpath, 0, BtotalArrStart, (10 + 1), bpath.Length);
+                System.Buffer.BlockCopy(bpath, 0, launchAppPayload, (10 + 1), bpath.Length);
 
                 byte[] bLen = BitConverter.GetBytes(dataArray.Length);
                 if (BitConverter.IsLittleEndian)
                 {
-                    BtotalArrStart[10 + bpath.Length + 1] = bLen[1];
-                    BtotalArrStart[10 + bpath.Length + 2] = bLen[0];
+                    launchAppPayload[10 + bpath.Length + 1] = bLen[1];
+                    launchAppPayload[10 + bpath.Length + 2] = bLen[0];
                 }
                 else
                 {
-                    BtotalArrStart[10 + bpath.Length + 1] = bLen[0];
-                    BtotalArrStart[10 + bpath.Length + 2] = bLen[1];
+                    launchAppPayload[10 + bpath.Length + 1] = bLen[0];
+                    launchAppPayload[10 + bpath.Length + 2] = bLen[1];
                 }
-                System.Buffer.BlockCopy(dataArray, 0, BtotalArrStart, 10 + bpath.Length + 3, dataArray.Length);
+                System.Buffer.BlockCopy(dataArray, 0, launchAppPayload, 10 + bpath.Length + 3, dataArray.Length);
 
                 if (totalarrlen <= 255)
                 {
@@ -901,7 +901,7 @@ namespace NfcLib
                     start[1] = Convert.ToByte(type.Length); // type len
                     start[2] = Convert.ToByte(totalarrlen);
                     System.Buffer.BlockCopy(type, 0, start, shortrecord, type.Length);
-                    System.Buffer.BlockCopy(BtotalArrStart, 0, start, shortrecord + type.Length, BtotalArrStart.Length);
+                    System.Buffer.BlockCopy(launchAppPayload, 0, start, shortrecord + type.Length, launchAppPayload.Length);
                 }
                 else
                 {
@@ -923,7 +923,7 @@ namespace NfcLib
                         start[5] = bLen1[3];
                     }
                     System.Buffer.BlockCopy(type, 0, start, longrecord, type.Length);
-                    System.Buffer.BlockCopy(BtotalArrStart, 0, start, longrecord + type.Length, BtotalArrStart.Length);
+                    System.Buffer.BlockCopy(launchAppPayload, 0, start, longrecord + type.Length, launchAppPayload.Length);
                 }
 
                 DataWriter writer = new DataWriter();
@@ -952,7 +952,7 @@ namespace NfcLib
 
         private void publishTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            MyTimer tm = (MyTimer)sender;
+            PublishTimer tm = (PublishTimer)sender;
            Trace.WriteLine("NAL: NfcLib publishTimer_Elapsed with id = " + tm.msgID.ToString());
             CancelPublishData(tm.msgID);
             if (m_publishDataCallbackHandler != null)
@@ -987,7 +987,7 @@ namespace NfcLib
         {
             try
             {
-                MyTimer tm;
+                PublishTimer tm;
                 if (dictTimers.TryGetValue(publishID, out tm))
                 {
                     Trace.WriteLine("NAL: CancelPublishData id = " + publishID.ToString() + " Found in dict");
@@ -1011,7 +1011,7 @@ namespace NfcLib
             try
             {
                 Trace.WriteLine("NAL: PrintDictTimersKeys entry");
-                Dictionary<long, MyTimer>.KeyCollection keyColl =
+                Dictionary<long, PublishTimer>.KeyCollection keyColl =
            dictTimers.Keys;
 
                 foreach (long s in keyColl)
@@ -1079,19 +1079,18 @@ namespace NfcLib
         /// </summary>
         public byte[] Encrypt(byte[] dataToEncrypt, string key)
         {
-            byte[] Results;
+            byte[] keyHash;
             try
             {
                 System.Security.Cryptography.MD5CryptoServiceProvider MD5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
-                Results = MD5.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
+                keyHash = MD5.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
                 MD5.Clear();
                 System.Security.Cryptography.TripleDESCryptoServiceProvider TDESAlgorithm = new System.Security.Cryptography.TripleDESCryptoServiceProvider();
-                TDESAlgorithm.Key = Results;
+                TDESAlgorithm.Key = keyHash;
                 TDESAlgorithm.Mode = System.Security.Cryptography.CipherMode.ECB;
                 TDESAlgorithm.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
                 System.Security.Cryptography.ICryptoTransform TDESEncrypt = TDESAlgorithm.CreateEncryptor();
-                byte[] DataToEncrypt = dataToEncrypt;
-                byte[] encnBuffer = TDESEncrypt.TransformFinalBlock(DataToEncrypt, 0, DataToEncrypt.Length);
+                byte[] encnBuffer = TDESEncrypt.TransformFinalBlock(dataToEncrypt, 0, dataToEncrypt.Length);
                 TDESAlgorithm.Clear();
                 return encnBuffer;
             }
@@ -1108,17 +1107,16 @@ namespace NfcLib
         {
             try
             {
-                byte[] Results;
+                byte[] keyHash;
                 System.Security.Cryptography.MD5CryptoServiceProvider MD5CryptoServiceProvider = new System.Security.Cryptography.MD5CryptoServiceProvider();
-                Results = MD5CryptoServiceProvider.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
+                keyHash = MD5CryptoServiceProvider.ComputeHash(UTF8Encoding.UTF8.GetBytes(key));
                 MD5CryptoServiceProvider.Clear();
                 System.Security.Cryptography.TripleDESCryptoServiceProvider TDESAlgorithm = new System.Security.Cryptography.TripleDESCryptoServiceProvider();
-                TDESAlgorithm.Key = Results;
+                TDESAlgorithm.Key = keyHash;
                 TDESAlgorithm.Mode = System.Security.Cryptography.CipherMode.ECB;
                 TDESAlgorithm.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
                 System.Security.Cryptography.ICryptoTransform ICryptoTransformInterface = TDESAlgorithm.CreateDecryptor();
-                byte[] DataToDecrypt = dataToDecrypt;
-                byte[] encnBuffer = ICryptoTransformInterface.TransformFinalBlock(DataToDecrypt, 0, DataToDecrypt.Length);
+                byte[] encnBuffer = ICryptoTransformInterface.TransformFinalBlock(dataToDecrypt, 0, dataToDecrypt.Length);
                 TDESAlgorithm.Clear();
                 return encnBuffer;
             }

@@ -2,9 +2,9 @@ using System.Timers;
 
 namespace NfcLib
 {
-    class MyTimer : Timer
+    class PublishTimer : Timer
     {
-        public MyTimer(int interval):base(interval)
+        public PublishTimer(int interval):base(interval)
         {
         }
         /// <summary>
