@@ -20,24 +20,24 @@ namespace Evritra.SDKCommon
             }
             var task = Task.Run(async () =>
             {
-                var pos = log.Split('\n');
+                var lines = log.Split('\n');
                 List<UICommandHandler> handlers;
                 lock (UICommands) handlers = new List<UICommandHandler>(UICommands);
-                foreach (var t in pos)
+                foreach (var t in lines)
                 {
                     handlers.ForEach(async x => await x.Execute(t + "\r\n", style));
                 }
             });
         }
 
-        internal static void RegistUICommandHandler(UICommandHandler ICommand)
+        internal static void RegistUICommandHandler(UICommandHandler handler)
         {
-            lock (UICommands) UICommands.Add(ICommand);
+            lock (UICommands) UICommands.Add(handler);
         }
 
-        internal static void UnRegistUICommandHandler(UICommandHandler ICommand)
+        internal static void UnRegistUICommandHandler(UICommandHandler handler)
         {
-            lock (UICommands) UICommands.Remove(ICommand);
+            lock (UICommands) UICommands.Remove(handler);
         }
 
         internal static bool LogAll { get; set; }

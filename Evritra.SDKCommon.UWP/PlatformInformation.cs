@@ -120,7 +120,7 @@ namespace Evritra.SDKCommon
             get { return PlatformInformationFixedInfoByteCount; }
         }
 
-        private static byte[] CW2A(int iValue)
+        private static byte[] LowByte(int iValue)
         {
             return new byte[1] { (byte)(iValue & 255) };
         }
@@ -140,9 +140,9 @@ namespace Evritra.SDKCommon
                 return null;
             }
             PlatformInformation oPlatformInfo = new PlatformInformation();
-            oPlatformInfo.m_oDiscoveryProtocolVersion = new Version((int)arrByte[iStartIndex], (int)arrByte[iStartIndex + 1], (int)arrByte[iStartIndex + 2], (int)arrByte[iStartIndex + 3]);
-            oPlatformInfo.m_oTransferProtocolVersion = new Version((int)arrByte[iStartIndex + 4], (int)arrByte[iStartIndex + 5], (int)arrByte[iStartIndex + 6], (int)arrByte[iStartIndex + 7]);
-            oPlatformInfo.m_oOSVersion = new Version((int)arrByte[iStartIndex + 8], (int)arrByte[iStartIndex + 9], (int)arrByte[iStartIndex + 10], (int)arrByte[iStartIndex + 11]);
+            oPlatformInfo.m_oDiscoveryProtocolVersion = new Version(arrByte[iStartIndex], arrByte[iStartIndex + 1], arrByte[iStartIndex + 2], arrByte[iStartIndex + 3]);
+            oPlatformInfo.m_oTransferProtocolVersion = new Version(arrByte[iStartIndex + 4], arrByte[iStartIndex + 5], arrByte[iStartIndex + 6], arrByte[iStartIndex + 7]);
+            oPlatformInfo.m_oOSVersion = new Version(arrByte[iStartIndex + 8], arrByte[iStartIndex + 9], arrByte[iStartIndex + 10], arrByte[iStartIndex + 11]);
             oPlatformInfo.Brand = (BrandType)arrByte[iStartIndex + 12];
             oPlatformInfo.DeviceType = (DeviceType)arrByte[iStartIndex + 13];
             oPlatformInfo.Language = (LanguageType)arrByte[iStartIndex + 14];
@@ -177,20 +177,20 @@ namespace Evritra.SDKCommon
             if(oPlatformInfo != null)
             {
                 Version oVersion = oPlatformInfo.DiscoveryProtocolVersion;
-                var protocolVersion = new byte[4] { CW2A(oVersion.Major)[0],
-                        CW2A(oVersion.Minor)[0],
-                        CW2A(oVersion.Build)[0],
-                        CW2A(oVersion.Revision)[0] };
+                var protocolVersion = new byte[4] { LowByte(oVersion.Major)[0],
+                        LowByte(oVersion.Minor)[0],
+                        LowByte(oVersion.Build)[0],
+                        LowByte(oVersion.Revision)[0] };
                 Version oTransferVersion = oPlatformInfo.TransferProtocolVersion;
-                var transferProtocolVersion = new byte[4] { CW2A(oTransferVersion.Major)[0],
-                        CW2A(oTransferVersion.Minor)[0],
-                        CW2A(oTransferVersion.Build)[0],
-                        CW2A(oTransferVersion.Revision)[0] };
+                var transferProtocolVersion = new byte[4] { LowByte(oTransferVersion.Major)[0],
+                        LowByte(oTransferVersion.Minor)[0],
+                        LowByte(oTransferVersion.Build)[0],
+                        LowByte(oTransferVersion.Revision)[0] };
                 Version oOSVersion = oPlatformInfo.OSVersion;
-                var osVersion = new byte[4] { CW2A(oOSVersion.Major)[0],
-                        CW2A(oOSVersion.Minor)[0],
-                        CW2A(oOSVersion.Build)[0],
-                        CW2A(oOSVersion.Revision)[0] };
+                var osVersion = new byte[4] { LowByte(oOSVersion.Major)[0],
+                        LowByte(oOSVersion.Minor)[0],
+                        LowByte(oOSVersion.Build)[0],
+                        LowByte(oOSVersion.Revision)[0] };
                 BrandType eBrand = oPlatformInfo.Brand;
                 var brand = new byte[1] { (byte)(eBrand) };
                 DeviceType eDeviceType = oPlatformInfo.DeviceType;
@@ -239,10 +239,10 @@ namespace Evritra.SDKCommon
             Version discoveryVersion = platformInformation.DiscoveryProtocolVersion;
             Version transferVersion = platformInformation.TransferProtocolVersion;
 
-            bool isDiscoveryBetter = new Version("1.0.0.0").Major == discoveryVersion.Major;
-            bool isTransferBetter = new Version("1.0.0.0").Major == transferVersion.Major;
+            bool isDiscoverySameMajor = new Version("1.0.0.0").Major == discoveryVersion.Major;
+            bool isTransferSameMajor = new Version("1.0.0.0").Major == transferVersion.Major;
 
-            return isDiscoveryBetter && isTransferBetter;
+            return isDiscoverySameMajor && isTransferSameMajor;
 
         }
 

@@ -36,23 +36,18 @@ namespace Evritra.SDKCommon
                     if (iLength <= 4 && 1 <= iLength)
                     {
                         m_iMajor = Convert.ToInt32(arrVersion[0]);                     
-                            int temp12 = 0;
                         if(arrVersion.Length > 1)
                         {
-                            int.TryParse(arrVersion[1], out temp12);
+                            int.TryParse(arrVersion[1], out m_iMinor);
                         }
-                        m_iMinor = temp12; int temp123 = 0;
                         if(arrVersion.Length > 2)
                         {
-                            int.TryParse(arrVersion[2], out temp123);
+                            int.TryParse(arrVersion[2], out m_iBuild);
                         }
-                        m_iBuild = temp123;
-                        int temp = 0;
                         if (arrVersion.Length > 3)
                         {
-                            int.TryParse(arrVersion[3], out temp);
+                            int.TryParse(arrVersion[3], out m_iRevision);
                         }
-                        m_iRevision = temp;
 
                     }
                 }
