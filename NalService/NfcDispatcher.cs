@@ -337,7 +337,7 @@ namespace NalService
                 return;
             }
 
-            NfcDispatcher s = new NfcDispatcher();
+            NfcDispatcher dispatcher = new NfcDispatcher();
             Trace.WriteLine("Nal : Service waiting for app to exit");
             event_WaitForAppExit.WaitOne();
             Trace.WriteLine("Nal : Service exit");
