@@ -82,7 +82,7 @@ namespace NfcLibWinRT
         private int m_TagSize = -1;
 
         // Variables to handle timer events
-        private Dictionary<long, MyTimer> dictTimers = new Dictionary<long, MyTimer>();
+        private Dictionary<long, PublishTimer> dictTimers = new Dictionary<long, PublishTimer>();
 
         // Enum class to hold the AppIDs
         public enum AppID
@@ -751,11 +751,11 @@ namespace NfcLibWinRT
             }
 
             // Create timer
-            MyTimer myTimer= new MyTimer(new TimeSpan(0, 0, timeOutInSeconds));
+            PublishTimer publishTimer= new PublishTimer(new TimeSpan(0, 0, timeOutInSeconds));
 
-            myTimer.msgID = pubID;
-            myTimer.m_timer = ThreadPoolTimer.CreateTimer(new TimerElapsedHandler(publishTimeElapsedHandler), new TimeSpan(0, 0, timeOutInSeconds));
-            dictTimers.Add(pubID, myTimer);
+            publishTimer.msgID = pubID;
+            publishTimer.m_timer = ThreadPoolTimer.CreateTimer(new TimerElapsedHandler(publishTimeElapsedHandler), new TimeSpan(0, 0, timeOutInSeconds));
+            dictTimers.Add(pubID, publishTimer);
 
             m_msgId = pubID;
             publishID = m_msgId;
@@ -774,10 +774,7 @@ namespace NfcLibWinRT
         {
             try
             {
-                int offsetnSection1 = 3;
-                int offsetnSection2 = 6;
-
-                int offsetnSection3 = 13;
+                int launchAppFixedByteCount = 13;
                 int messageLength = 0;
                 bool typeShort = true;
 
@@ -786,12 +783,12 @@ namespace NfcLibWinRT
                 string PackageFamilyName = Package.Current.Id.FamilyName;
 
                     string ApplicationLaunchID = PackageFamilyName + "!" + appNameShareFile;
-                    string AndroidUrl = "windows.com/LaunchApp";
+                    string LaunchAppType = "windows.com/LaunchApp";
 
-                    byte[] AndroidUrlDataLength = Encoding.UTF8.GetBytes(AndroidUrl);
-                    byte[] applicationLaunchIDDataLength = Encoding.UTF8.GetBytes(ApplicationLaunchID);
+                    byte[] launchAppTypeBytes = Encoding.UTF8.GetBytes(LaunchAppType);
+                    byte[] applicationLaunchIDBytes = Encoding.UTF8.GetBytes(ApplicationLaunchID);
 
-                    int totalMessageLength = offsetnSection3 + applicationLaunchIDDataLength.Length + dataArray.Length;
+                    int totalMessageLength = launchAppFixedByteCount + applicationLaunchIDBytes.Length + dataArray.Length;
 
                     Byte[] shareFileNotification = new Byte[totalMessageLength];
 
@@ -809,38 +806,38 @@ namespace NfcLibWinRT
                     shareFileNotification[9] = 0x73; // s
 
                     // Length of appID
-                    shareFileNotification[10] = Convert.ToByte(applicationLaunchIDDataLength.Length);
+                    shareFileNotification[10] = Convert.ToByte(applicationLaunchIDBytes.Length);
 
                     // Write the app id
-                    Buffer.BlockCopy(applicationLaunchIDDataLength, 0, shareFileNotification, 11, applicationLaunchIDDataLength.Length);
+                    Buffer.BlockCopy(applicationLaunchIDBytes, 0, shareFileNotification, 11, applicationLaunchIDBytes.Length);
 
                     // data length
                     Byte[] lenByteArray = BitConverter.GetBytes(dataArray.Length);
 
                     if (BitConverter.IsLittleEndian == true)
                     {
-                        shareFileNotification[10 + applicationLaunchIDDataLength.Length + 1] = lenByteArray[1];
-                        shareFileNotification[10 + applicationLaunchIDDataLength.Length + 2] = lenByteArray[0];
+                        shareFileNotification[10 + applicationLaunchIDBytes.Length + 1] = lenByteArray[1];
+                        shareFileNotification[10 + applicationLaunchIDBytes.Length + 2] = lenByteArray[0];
                     }
                     else
                     {
-                        shareFileNotification[10 + applicationLaunchIDDataLength.Length + 1] = lenByteArray[0];
-                        shareFileNotification[10 + applicationLaunchIDDataLength.Length + 2] = lenByteArray[1];
+                        shareFileNotification[10 + applicationLaunchIDBytes.Length + 1] = lenByteArray[0];
+                        shareFileNotification[10 + applicationLaunchIDBytes.Length + 2] = lenByteArray[1];
                     }
 
                     // Copy the data array
-                    Buffer.BlockCopy(dataArray, 0, shareFileNotification, 10 + applicationLaunchIDDataLength.Length + 3, dataArray.Length);
+                    Buffer.BlockCopy(dataArray, 0, shareFileNotification, 10 + applicationLaunchIDBytes.Length + 3, dataArray.Length);
 
                     //****************************************//
 
                     if (totalMessageLength <= Byte.MaxValue)
                     {
-                        messageLength = offsetnSection1 + AndroidUrlDataLength.Length + totalMessageLength;
+                        messageLength = nShortRecord + launchAppTypeBytes.Length + totalMessageLength;
                         typeShort = true;
                     }
                     else
                     {
-                        messageLength = offsetnSection2 + AndroidUrlDataLength.Length + totalMessageLength;
+                        messageLength = nLongRecord + launchAppTypeBytes.Length + totalMessageLength;
                         typeShort = false;
                     }
 
@@ -849,19 +846,19 @@ namespace NfcLibWinRT
                     if (typeShort == true)
                     {
                         bytesToPublish[0] = 0xD3; // Term all Type Name Format windows.com/LaunchApp
-                        bytesToPublish[1] = Convert.ToByte(AndroidUrlDataLength.Length); // Lenght of Mime Type
+                        bytesToPublish[1] = Convert.ToByte(launchAppTypeBytes.Length); // Lenght of Mime Type
                         bytesToPublish[2] = Convert.ToByte(totalMessageLength); // Length of Payload
 
                         //Add the Byte array for type
-                        Buffer.BlockCopy(AndroidUrlDataLength, 0, bytesToPublish, offsetnSection1, AndroidUrlDataLength.Length);
+                        Buffer.BlockCopy(launchAppTypeBytes, 0, bytesToPublish, nShortRecord, launchAppTypeBytes.Length);
 
                         // Add the byte arry for the data
-                        Buffer.BlockCopy(shareFileNotification, 0, bytesToPublish, offsetnSection1 + AndroidUrlDataLength.Length, shareFileNotification.Length);
+                        Buffer.BlockCopy(shareFileNotification, 0, bytesToPublish, nShortRecord + launchAppTypeBytes.Length, shareFileNotification.Length);
                     }
                     else
                     {
                         bytesToPublish[0] = 0xC3; // Terminate TNF  
-                        bytesToPublish[1] = Convert.ToByte(AndroidUrlDataLength.Length);
+                        bytesToPublish[1] = Convert.ToByte(launchAppTypeBytes.Length);
 
                         // CheckingLength of data bytes
                         Byte[] totalLenByteArray = BitConverter.GetBytes(totalMessageLength);
@@ -883,10 +880,10 @@ namespace NfcLibWinRT
 
 
                         //Add the Byte array for type
-                        Buffer.BlockCopy(AndroidUrlDataLength, 0, bytesToPublish, offsetnSection2, AndroidUrlDataLength.Length);
+                        Buffer.BlockCopy(launchAppTypeBytes, 0, bytesToPublish, nLongRecord, launchAppTypeBytes.Length);
 
                         // Add the byte arry for the data
-                        Buffer.BlockCopy(shareFileNotification, 0, bytesToPublish, offsetnSection2 + AndroidUrlDataLength.Length, shareFileNotification.Length);
+                        Buffer.BlockCopy(shareFileNotification, 0, bytesToPublish, nLongRecord + launchAppTypeBytes.Length, shareFileNotification.Length);
                     }
 
                     var writer = new DataWriter();
@@ -915,7 +912,7 @@ namespace NfcLibWinRT
         // Event handler for timeout for Publish data
         private void publishTimeElapsedHandler(ThreadPoolTimer timer)
         {
-            foreach (KeyValuePair<long, NfcLibWinRT.MyTimer> entry in dictTimers)
+            foreach (KeyValuePair<long, NfcLibWinRT.PublishTimer> entry in dictTimers)
             {
                 if (entry.Value.m_timer == timer)
                 {
@@ -936,7 +933,7 @@ namespace NfcLibWinRT
 
         private void publishTimer_Tick(object sender, object e)
         {
-            MyTimer timer = (MyTimer)sender;
+            PublishTimer timer = (PublishTimer)sender;
 
             CancelPublishData(timer.msgID);
 
@@ -971,7 +968,7 @@ namespace NfcLibWinRT
         {
             try
             {
-                MyTimer timerVal;
+                PublishTimer timerVal;
                 if (dictTimers.TryGetValue(publishID, out timerVal))
                 {
                     timerVal.m_timer.Cancel();
@@ -991,7 +988,7 @@ namespace NfcLibWinRT
         {
             try
             {
-                Dictionary<long, NfcLibWinRT.MyTimer>.KeyCollection KeyCollection = dictTimers.Keys;
+                Dictionary<long, NfcLibWinRT.PublishTimer>.KeyCollection KeyCollection = dictTimers.Keys;
                 foreach (long key in KeyCollection)
                 {
                 }

@@ -4,10 +4,10 @@ using Windows.System.Threading;
 
 namespace NfcLibWinRT
 {
-    class MyTimer
+    class PublishTimer
     {
         public ThreadPoolTimer m_timer;
-        public MyTimer(TimeSpan interval)
+        public PublishTimer(TimeSpan interval)
         {
         }
         public long msgID
