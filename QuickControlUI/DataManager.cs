@@ -92,13 +92,13 @@ namespace QuickControlUI
             LOG.LogExit();
         }
 
-        public static bool CheckPortAvailability(int pn)
+        public static bool CheckPortAvailability(int portNumber)
         {
             LOG.LogEntry();
             bool available = true;
             try
             {
-                available = PortHelper.CheckAvailability(pn);
+                available = PortHelper.CheckAvailability(portNumber);
             }
             catch (Exception ex)
             {
@@ -460,16 +460,16 @@ namespace QuickControlUI
             public string GUID;
             public string IPAddress;
         }
-        private string GetEmbeddedApdaterIPAddress(List<AdapterInfo> List)
+        private string GetEmbeddedAdapterIPAddress(List<AdapterInfo> adapters)
         {
             LOG.LogEntry();
-            if (List == null)
+            if (adapters == null)
             {
                 LOG.Warning("There is no adapter in List.");
                 LOG.LogExit();
                 return string.Empty;
             }
-            foreach (AdapterInfo info in List)
+            foreach (AdapterInfo info in adapters)
             {
                 LOG.Debug("Adapter IP Address: " + info.IPAddress);
             }
@@ -478,7 +478,7 @@ namespace QuickControlUI
             ManagementObjectCollection collection = searcher.Get();
             foreach (ManagementObject queryObj in collection)
             {
-                foreach (AdapterInfo info in List)
+                foreach (AdapterInfo info in adapters)
                 {
                     if ((string)queryObj["GUID"] == info.GUID)
                     {
@@ -544,7 +544,7 @@ namespace QuickControlUI
             if (WirelessList.Count != 0)
             {
                 LOG.Debug("WiFi is connected");
-                ret = GetEmbeddedApdaterIPAddress(WirelessList);
+                ret = GetEmbeddedAdapterIPAddress(WirelessList);
                 if (ret == string.Empty)
                 {
                     LOG.Debug("There is no embedded WiFi adapter."+Environment.NewLine
@@ -556,7 +556,7 @@ namespace QuickControlUI
             else if (CableList.Count != 0)
             {
                 LOG.Debug("Ethernet is connected");
-                ret = GetEmbeddedApdaterIPAddress(CableList);
+                ret = GetEmbeddedAdapterIPAddress(CableList);
                 if (ret == string.Empty)
                 {
                     LOG.Debug("There is no embedded Ethernet adapter."+Environment.NewLine
