@@ -86,21 +86,21 @@ namespace Evritra.SDKCommon
                         try
                         {
                             outStream  = new FileStream(di.FullName + _LogFileName, FileMode.Append);
-                            List< string > manager_List;
+                            List< string > messages;
 
                             lock (_QueueLock)
                             {
-                                manager_List = new List< string >();
+                                messages = new List< string >();
                                 while (_queue.Count >= 1)
                                 {
-                                    manager_List.Add(_queue.Dequeue());
+                                    messages.Add(_queue.Dequeue());
                                 }
                             }
                        
-                            foreach (string s in manager_List)
+                            foreach (string s in messages)
                             {
-                                var responseBytes = new UTF8Encoding(true).GetBytes(s);
-                                outStream.Write(responseBytes, 0, responseBytes.Length);
+                                var messageBytes = new UTF8Encoding(true).GetBytes(s);
+                                outStream.Write(messageBytes, 0, messageBytes.Length);
                             }
                             outStream.Flush();
                             outStream.Close();

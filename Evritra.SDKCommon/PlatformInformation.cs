@@ -93,23 +93,23 @@ namespace Evritra.SDKCommon
         {
             try
             {
-                string[] arRes = sVersion.Split('.');
-                if (arRes.Length > 0)
+                string[] arrVersion = sVersion.Split('.');
+                if (arrVersion.Length > 0)
                 {
-                    int index = arRes.Length;
-                    Revision = int.Parse(arRes[index - 1]);
+                    int index = arrVersion.Length;
+                    Revision = int.Parse(arrVersion[index - 1]);
                     if ((index-1) > 0)
                     {
                         --index;
-                        Build = int.Parse(arRes[index - 1]);
+                        Build = int.Parse(arrVersion[index - 1]);
                         if ((index - 1) > 0)
                         {
                             --index;
-                            Minor = int.Parse(arRes[index - 1]);
+                            Minor = int.Parse(arrVersion[index - 1]);
                             if ((index - 1) > 0)
                             {
                                 --index;
-                                Major = int.Parse(arRes[index - 1]);
+                                Major = int.Parse(arrVersion[index - 1]);
                             }
                             else
                             {

@@ -55,14 +55,14 @@ namespace Evritra.SDKCommon
             AppendBytes(BitConverter.GetBytes((uint)oPlatformInfo.Brand), arrResult, ref iIndexInDestination);
             AppendBytes(BitConverter.GetBytes((uint)oPlatformInfo.DeviceType), arrResult, ref iIndexInDestination);
             AppendBytes(BitConverter.GetBytes((uint)oPlatformInfo.Language), arrResult, ref iIndexInDestination);
-            AppendBytes(BitConverter.GetBytes((int)oPlatformInfo.iHostNameByteCount), arrResult, ref iIndexInDestination);
+            AppendBytes(BitConverter.GetBytes(oPlatformInfo.iHostNameByteCount), arrResult, ref iIndexInDestination);
 
 
             if (string.IsNullOrEmpty(oPlatformInfo.HostName))
                 throw new System.Exception("HostName is empty");
 
-            byte[] arrChildNameUnicode = Encoding.Unicode.GetBytes(oPlatformInfo.HostName);  
-            AppendBytes(arrChildNameUnicode, arrResult, ref iIndexInDestination);
+            byte[] arrHostNameUnicode = Encoding.Unicode.GetBytes(oPlatformInfo.HostName);  
+            AppendBytes(arrHostNameUnicode, arrResult, ref iIndexInDestination);
 
             return arrResult;
         }
