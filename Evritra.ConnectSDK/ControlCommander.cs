@@ -56,7 +56,7 @@ using System.Threading;
                 }
             }
         }
-        private const int DALAY = 10;
+        private const int DELAY = 10;
 		#endregion
         #region Events
         public event EventHandler<ControlCommandEventArgs> ControlCommandReceived;
@@ -139,7 +139,7 @@ using System.Threading;
                         {                       
                             Packet packet = null;                      
                             if (TryGetPacket(out packet) == false){
-                                await Task.Delay(DALAY);
+                                await Task.Delay(DELAY);
                                 continue;
                             }
                             writer.WriteBytes(packet.GetBytes());
@@ -173,7 +173,7 @@ using System.Threading;
                     }
                     else
                     {
-                        await Task.Delay(DALAY);
+                        await Task.Delay(DELAY);
                     }
                  
                 }
@@ -364,7 +364,6 @@ using System.Threading;
                 packet = null;
                 try
                 {
-                    var type = header.Type;
                     packet = CommonCommandPacket.Parse(header, buffer);
 
                 }

@@ -9,7 +9,7 @@ namespace Evritra.ConnectSDK.Transfer
     /// </summary>
     internal class HeartBeatManager : IDisposable
     {
-        private const int HEARTBEATDALAY = 5000;
+        private const int HEARTBEATDELAY = 5000;
         private const int HEARTBEATMISSTIMES = 6;
 
         private CancellationTokenSource HeartBeatToken;
@@ -143,7 +143,7 @@ namespace Evritra.ConnectSDK.Transfer
                 {
                     Packet packet = new CommonCommandPacket(PacketType.CheckConnection, ProtocolType.CommandControl);
                     OnSendHeartBeat(this, packet);
-                    await Task.Delay(HEARTBEATDALAY);
+                    await Task.Delay(HEARTBEATDELAY);
                 }
             }, token.Token);
         }
@@ -164,7 +164,7 @@ namespace Evritra.ConnectSDK.Transfer
                     else
                     {
                         TimeSpan span = DateTime.Now - LastHeartBeatComing;
-                        if (span.TotalSeconds > HEARTBEATMISSTIMES * HEARTBEATDALAY / 1000)
+                        if (span.TotalSeconds > HEARTBEATMISSTIMES * HEARTBEATDELAY / 1000)
                         {
                             OnHeartBeatExceptionHappened(this, new SelnotraPeerSocketExceptionEventArgs(SocketExceptionType.NetworkException)
                             { Message = "heart beat" });
@@ -174,7 +174,7 @@ namespace Evritra.ConnectSDK.Transfer
                             }
                         }
                     }
-                    await Task.Delay(HEARTBEATDALAY);
+                    await Task.Delay(HEARTBEATDELAY);
                 }
             }, token.Token);
         }
