@@ -137,29 +137,29 @@ namespace Evritra.SDKCommon
                 throw new System.ArgumentException();
             }
 
-            int iEndIndex = iStartIndex;
-            Version oDiscoveryProtocolVersion = new Version(BitConverter.ToInt32(arrByte, iEndIndex), BitConverter.ToInt32(arrByte, iEndIndex + 4), BitConverter.ToInt32(arrByte, iEndIndex + 8), BitConverter.ToInt32(arrByte, iEndIndex + 12));
-            iEndIndex += 16;
-            Version oTransferProtocolVersion = new Version(BitConverter.ToInt32(arrByte, iEndIndex), BitConverter.ToInt32(arrByte, iEndIndex + 4), BitConverter.ToInt32(arrByte, iEndIndex + 8), BitConverter.ToInt32(arrByte, iEndIndex + 12));
-            iEndIndex += 16;
-            Version oSoftwareVersion = new Version(BitConverter.ToInt32(arrByte, iEndIndex), BitConverter.ToInt32(arrByte, iEndIndex + 4), BitConverter.ToInt32(arrByte, iEndIndex + 8), BitConverter.ToInt32(arrByte, iEndIndex + 12));
-            iEndIndex += 16;
-            Version oOsVersion = new Version(BitConverter.ToInt32(arrByte, iEndIndex), BitConverter.ToInt32(arrByte, iEndIndex + 4), BitConverter.ToInt32(arrByte, iEndIndex + 8), BitConverter.ToInt32(arrByte, iEndIndex + 12));
-            iEndIndex += 16; 
+            int iIndex = iStartIndex;
+            Version oDiscoveryProtocolVersion = new Version(BitConverter.ToInt32(arrByte, iIndex), BitConverter.ToInt32(arrByte, iIndex + 4), BitConverter.ToInt32(arrByte, iIndex + 8), BitConverter.ToInt32(arrByte, iIndex + 12));
+            iIndex += 16;
+            Version oTransferProtocolVersion = new Version(BitConverter.ToInt32(arrByte, iIndex), BitConverter.ToInt32(arrByte, iIndex + 4), BitConverter.ToInt32(arrByte, iIndex + 8), BitConverter.ToInt32(arrByte, iIndex + 12));
+            iIndex += 16;
+            Version oSoftwareVersion = new Version(BitConverter.ToInt32(arrByte, iIndex), BitConverter.ToInt32(arrByte, iIndex + 4), BitConverter.ToInt32(arrByte, iIndex + 8), BitConverter.ToInt32(arrByte, iIndex + 12));
+            iIndex += 16;
+            Version oOsVersion = new Version(BitConverter.ToInt32(arrByte, iIndex), BitConverter.ToInt32(arrByte, iIndex + 4), BitConverter.ToInt32(arrByte, iIndex + 8), BitConverter.ToInt32(arrByte, iIndex + 12));
+            iIndex += 16; 
 
-            BrandType eBrand = (BrandType)BitConverter.ToUInt32(arrByte, iEndIndex);
-            iEndIndex += 4;
-            DeviceType eDeviceType = (DeviceType)BitConverter.ToUInt32(arrByte, iEndIndex);
-            iEndIndex += 4;
-            LanguageType eLanguage = (LanguageType)(BitConverter.ToUInt32(arrByte, iEndIndex));
-            iEndIndex += 4;
-            int iHostNameByteCount = BitConverter.ToInt32(arrByte, iEndIndex);
-            iEndIndex += 4;
-            if (iHostNameByteCount < 0 || iHostNameByteCount > arrByte.Length - iEndIndex)
+            BrandType eBrand = (BrandType)BitConverter.ToUInt32(arrByte, iIndex);
+            iIndex += 4;
+            DeviceType eDeviceType = (DeviceType)BitConverter.ToUInt32(arrByte, iIndex);
+            iIndex += 4;
+            LanguageType eLanguage = (LanguageType)(BitConverter.ToUInt32(arrByte, iIndex));
+            iIndex += 4;
+            int iHostNameByteCount = BitConverter.ToInt32(arrByte, iIndex);
+            iIndex += 4;
+            if (iHostNameByteCount < 0 || iHostNameByteCount > arrByte.Length - iIndex)
             {
                 throw new System.ArgumentException();
             }
-            string sHostName = Encoding.Unicode.GetString(arrByte, iEndIndex, iHostNameByteCount);
+            string sHostName = Encoding.Unicode.GetString(arrByte, iIndex, iHostNameByteCount);
 
             return new PlatformInformation(oDiscoveryProtocolVersion, oTransferProtocolVersion, oSoftwareVersion, oOsVersion, eBrand, eDeviceType, eLanguage, sHostName);
         }
